@@ -1,0 +1,320 @@
+namespace Priveren.Web.Mail
+{
+    using System;
+    using System.Collections;
+    using System.Collections.Generic;
+    using System.Data;
+    using System.IO;
+    using System.Linq;
+    using System.Text;
+    using System.Text.RegularExpressions;
+    using System.Web;
+    using IMailAPI_NET;
+    using MimeKit;
+    using MimeKit.IO;
+    using Priveren.Web.Common;
+
+    /// <summary>
+    /// The mail folders of a user in the IMail store: each folder is a file &lt;Folder&gt;.mbx in mbox format,
+    /// and its subfolders lie in a folder &lt;Folder&gt;/ beside it.
+    /// </summary>
+    public class StoreMailSource : IMailSource
+    {
+        private readonly string userFolder;
+
+        public StoreMailSource(UserData user, string userFolder)
+        {
+            User = user;
+            this.userFolder = userFolder;
+        }
+
+        public UserData User { get; private set; }
+
+        public ArrayList Folders
+        {
+            get { return StoreMailFolder.List(userFolder, userFolder, string.Empty); }
+        }
+
+        public IMailFolder GetFolder(string name)
+        {
+            return Find(Folders, name);
+        }
+
+        private static IMailFolder Find(ArrayList folders, string name)
+        {
+            foreach (IMailFolder folder in folders)
+            {
+                if (string.Compare(folder.Name, name, true) == 0)
+                {
+                    return folder;
+                }
+                if (name.StartsWith(folder.Name + "/", StringComparison.OrdinalIgnoreCase))
+                {
+                    return Find(folder.SubFolders, name);
+                }
+            }
+            return null;
+        }
+    }
+
+    /// <summary>
+    /// One mail folder of the store; its messages have the sequence numbers 1.. in file order.
+    /// </summary>
+    public class StoreMailFolder : IMailFolder
+    {
+        private static readonly Regex SearchKey = new Regex(@"(\w+)\s+""((?:[^""\\]|\\.)*)""");
+        private readonly string userFolder;
+        private readonly string path;
+
+        private StoreMailFolder(string userFolder, string path, string name)
+        {
+            this.userFolder = userFolder;
+            this.path = path;
+            Name = name;
+        }
+
+        /// <summary>The folder's path in the store, such as "Projects/2026", in modified UTF-7.</summary>
+        public string Name { get; private set; }
+
+        /// <summary>The last part of the name, decoded.</summary>
+        public string DisplayName
+        {
+            get { return Utility.DecodeModBase64Text(Name.Substring(Name.LastIndexOf('/') + 1)); }
+        }
+
+        public ArrayList SubFolders
+        {
+            get { return List(userFolder, Path.ChangeExtension(path, null), Name + "/"); }
+        }
+
+        internal static ArrayList List(string userFolder, string directory, string parentName)
+        {
+            ArrayList folders = new ArrayList();
+            if (Directory.Exists(directory))
+            {
+                foreach (string file in Directory.GetFiles(directory, "*.mbx").OrderBy(f => Path.GetFileName(f).ToUpper() == "INBOX.MBX" ? string.Empty : f, StringComparer.Ordinal))
+                {
+                    folders.Add(new StoreMailFolder(userFolder, file, parentName + Path.GetFileNameWithoutExtension(file)));
+                }
+            }
+            return folders;
+        }
+
+        public IMessage GetMessage(uint sequenceNumber)
+        {
+            List<MimeMessage> messages = ReadMessages();
+            return sequenceNumber >= 1 && sequenceNumber <= messages.Count ? new StoreMessage(messages[(int)sequenceNumber - 1]) : null;
+        }
+
+        /// <summary>
+        /// Gets the list table, kept in Session["MessageList"] and handed back while it holds this folder.
+        /// </summary>
+        public DataSet GetMessagesAsDataSet(string userFolderPath)
+        {
+            DataSet list = HttpContext.Current.Session["MessageList"] as DataSet;
+            if (list != null && (string)list.ExtendedProperties["Folder"] == userFolderPath)
+            {
+                return list;
+            }
+            list = ListMessages(message => true);
+            list.ExtendedProperties["Folder"] = userFolderPath;
+            HttpContext.Current.Session["MessageList"] = list;
+            return list;
+        }
+
+        /// <summary>
+        /// Lists the messages that match all the criteria, IMAP SEARCH keys with quoted values
+        /// (TEXT, FROM, TO, CC, SUBJECT, BODY); the results are also written as XML to resultsFileName in the user's store folder.
+        /// </summary>
+        public DataSet GetSearchedMessagesAsDataSet(UserData user, string folder, string charset, string criteria, string resultsFileName, bool hasAttachment)
+        {
+            MatchCollection keys = SearchKey.Matches(criteria);
+            DataSet results = ListMessages(message =>
+                (!hasAttachment || message.Attachments.Any()) &&
+                keys.Cast<Match>().All(key => SearchText(message, key.Groups[1].Value).IndexOf(Regex.Replace(key.Groups[2].Value, @"\\(.)", "$1"), StringComparison.OrdinalIgnoreCase) != -1));
+            results.WriteXml(Path.Combine(userFolder, resultsFileName));
+            return results;
+        }
+
+        private static string SearchText(MimeMessage message, string key)
+        {
+            string body = message.TextBody ?? message.HtmlBody ?? string.Empty;
+            switch (key.ToUpper())
+            {
+                case "TEXT":
+                    return new StoreMessage(message).Header + "\n" + message.Subject + "\n" + Addresses(message.From, true) + "\n" + Addresses(message.To, true) + "\n" + body;
+                case "FROM":
+                    return Addresses(message.From, true);
+                case "TO":
+                    return Addresses(message.To, true);
+                case "CC":
+                    return Addresses(message.Cc, true);
+                case "SUBJECT":
+                    return message.Subject ?? string.Empty;
+                case "BODY":
+                    return body;
+                default:
+                    return string.Empty;
+            }
+        }
+
+        /// <summary>
+        /// Joins the addresses of a header: for the list their names (or addresses), for a search names and addresses.
+        /// </summary>
+        private static string Addresses(InternetAddressList list, bool forSearch)
+        {
+            return string.Join(forSearch ? "\n" : ", ", list.Mailboxes.Select(m => forSearch ? m.Name + " " + m.Address : string.IsNullOrEmpty(m.Name) ? m.Address : m.Name));
+        }
+
+        private DataSet ListMessages(Func<MimeMessage, bool> filter)
+        {
+            DataTable table = new DataTable("Messages");
+            table.Columns.Add("SeqNo", typeof(int));
+            table.Columns.Add("Unread");
+            table.Columns.Add("Attachment");
+            table.Columns.Add("To");
+            table.Columns.Add("From");
+            table.Columns.Add("Subject");
+            table.Columns.Add("Received", typeof(DateTime));
+            table.Columns.Add("Size", typeof(int));
+            List<MimeMessage> messages = ReadMessages();
+            for (int i = 0; i < messages.Count; i++)
+            {
+                MimeMessage message = messages[i];
+                if (!filter(message))
+                {
+                    continue;
+                }
+                using (MeasuringStream size = new MeasuringStream())
+                {
+                    message.WriteTo(size);
+                    table.Rows.Add(i + 1, (message.Headers["Status"] ?? string.Empty).Contains("R") ? string.Empty : "&#9679;",
+                        message.Attachments.Any() ? "&#128206;" : string.Empty, HttpUtility.HtmlEncode(Addresses(message.To, false)),
+                        HttpUtility.HtmlEncode(Addresses(message.From, false)), HttpUtility.HtmlEncode(message.Subject), message.Date.DateTime, (int)size.Length);
+                }
+            }
+            DataSet list = new DataSet("MessageList");
+            list.Tables.Add(table);
+            return list;
+        }
+
+        private List<MimeMessage> ReadMessages()
+        {
+            List<MimeMessage> messages = new List<MimeMessage>();
+            using (FileStream stream = File.OpenRead(path))
+            {
+                MimeParser parser = new MimeParser(stream, MimeFormat.Mbox);
+                while (!parser.IsEndOfStream)
+                {
+                    messages.Add(parser.ParseMessage());
+                }
+            }
+            return messages;
+        }
+    }
+
+    /// <summary>
+    /// A message of the store, read with MimeKit.
+    /// </summary>
+    public class StoreMessage : IMessage
+    {
+        private readonly MimeMessage message;
+
+        public StoreMessage(MimeMessage message)
+        {
+            this.message = message;
+        }
+
+        public string Header
+        {
+            get
+            {
+                using (MemoryStream header = new MemoryStream())
+                {
+                    message.Headers.WriteTo(header);
+                    return Encoding.UTF8.GetString(header.ToArray());
+                }
+            }
+        }
+
+        public IAddress From
+        {
+            get { return Addresses(message.From).Cast<IAddress>().FirstOrDefault(); }
+        }
+
+        public ArrayList To
+        {
+            get { return Addresses(message.To); }
+        }
+
+        public ArrayList Cc
+        {
+            get { return Addresses(message.Cc); }
+        }
+
+        public DateTime Date
+        {
+            get { return message.Date.DateTime; }
+        }
+
+        public string Subject
+        {
+            get { return message.Subject ?? string.Empty; }
+        }
+
+        /// <summary>The HTML body, else the text body HTML-encoded with line breaks.</summary>
+        public string Body
+        {
+            get { return message.HtmlBody ?? Utility.GetHTMLString(HttpUtility.HtmlEncode(message.TextBody ?? string.Empty)); }
+        }
+
+        public ArrayList Attachments
+        {
+            get
+            {
+                ArrayList attachments = new ArrayList();
+                MimeIterator part = new MimeIterator(message);
+                while (part.MoveNext())
+                {
+                    MimePart attachment = part.Current as MimePart;
+                    if (attachment != null && attachment.IsAttachment)
+                    {
+                        attachments.Add(new StoreAttachment(attachment.FileName ?? string.Empty, part.PathSpecifier, attachment.ContentTransferEncoding.ToString()));
+                    }
+                }
+                return attachments;
+            }
+        }
+
+        private static ArrayList Addresses(InternetAddressList list)
+        {
+            return new ArrayList(list.Mailboxes.Select(m => new StoreAddress(m.Name ?? string.Empty, m.Address)).ToList());
+        }
+
+        private class StoreAddress : IAddress
+        {
+            public StoreAddress(string displayName, string emailAddress)
+            {
+                DisplayName = displayName;
+                EmailAddress = emailAddress;
+            }
+
+            public string DisplayName { get; private set; }
+            public string EmailAddress { get; private set; }
+        }
+
+        private class StoreAttachment : IAttachment
+        {
+            public StoreAttachment(string fileName, string partReference, string encoding)
+            {
+                FileName = fileName;
+                PartReference = partReference;
+                Encoding = encoding;
+            }
+
+            public string FileName { get; private set; }
+            public string PartReference { get; private set; }
+            public string Encoding { get; private set; }
+        }
+    }
+}

@@ -1,0 +1,8 @@
+<%@ Control Language="C#" Inherits="Priveren.Web.Client.Toolbar" %>
+<%@ Import Namespace="Priveren.Web.Resources" %>
+<div class="Toolbar">
+  <span class="LoggedInUser"><asp:Literal id="litLoggedInUser" runat="server" /></span>
+  | <a href="MsgList.aspx" target="main"><%= ResourceText.GetString("MailboxLink") %></a>
+  | <a href="ContactGroup.aspx" target="main"><%= ResourceText.GetString("NewContactGroupLink") %></a>
+  | <a href="logout.aspx" target="_top"><%= ResourceText.GetString("LogoutLink") %></a>
+</div>
