@@ -205,14 +205,17 @@ namespace ComponentArt.Web.UI
             Page.ClientScript.RegisterClientScriptBlock(typeof(Grid), "CartGrid", ClientScript, true);
         }
 
+        /// <summary>
+        /// Draws the current page of the bound data; a grid that was never bound draws nothing.
+        /// </summary>
         protected override void Render(HtmlTextWriter writer)
         {
-            List<GridColumn> columns = levels.Count > 0 ? levels[0].Columns : new List<GridColumn>();
-            DataView view = data == null ? new DataView() : new DataView(data);
-            if (data != null)
+            if (data == null)
             {
-                view.Sort = Sort;
+                return;
             }
+            List<GridColumn> columns = levels.Count > 0 ? levels[0].Columns : new List<GridColumn>();
+            DataView view = new DataView(data) { Sort = Sort };
             int pageSize = PageSize > 0 ? PageSize : Math.Max(view.Count, 1);
             int pageCount = Math.Max(1, (view.Count + pageSize - 1) / pageSize);
             int page = Math.Max(0, Math.Min(CurrentPageIndex, pageCount - 1));

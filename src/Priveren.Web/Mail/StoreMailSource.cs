@@ -204,7 +204,7 @@ namespace Priveren.Web.Mail
             using (FileStream stream = File.OpenRead(path))
             {
                 MimeParser parser = new MimeParser(stream, MimeFormat.Mbox);
-                while (!parser.IsEndOfStream)
+                while (stream.Length > 0 && !parser.IsEndOfStream)
                 {
                     messages.Add(parser.ParseMessage());
                 }

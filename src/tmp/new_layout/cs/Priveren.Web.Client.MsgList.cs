@@ -100,7 +100,7 @@ namespace Priveren.Web.Client {
                     if (!this.Page.IsPostBack) {
                             try {
                                     this.SetButtonText(folderName);
-                                    this.PopulateFolderDropdown(folderName);
+                                    this.PopulateFolderDropdown(sFolder);
                             }
                             catch (Exception ex) {
                                     throw new CustomException(ex.ToString());
