@@ -47,12 +47,12 @@ public sealed class SiteFixture : IDisposable
         {
             try
             {
-                if (http.GetAsync(new Uri(BaseAddress, "Login.aspx")).Result.IsSuccessStatusCode)
+                if (http.GetAsync(new Uri(BaseAddress, "Login.aspx")).Result.EnsureSuccessStatusCode() != null)
                 {
                     break;
                 }
             }
-            catch (AggregateException) when (started.Elapsed < TimeSpan.FromMinutes(2))
+            catch (Exception) when (started.Elapsed < TimeSpan.FromMinutes(2))
             {
             }
         }
