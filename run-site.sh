@@ -26,6 +26,7 @@ http {
   server {
     listen 127.0.0.1:$port;
     root $root;
+    charset utf-8;
     location = / { return 302 /Login.aspx; }
     location / {
       fastcgi_pass 127.0.0.1:$fcgi;

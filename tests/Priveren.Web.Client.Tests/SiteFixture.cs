@@ -47,10 +47,8 @@ public sealed class SiteFixture : IDisposable
         {
             try
             {
-                if (http.GetAsync(new Uri(BaseAddress, "Login.aspx")).Result.EnsureSuccessStatusCode() != null)
-                {
-                    break;
-                }
+                http.GetAsync(new Uri(BaseAddress, "Login.aspx")).Result.EnsureSuccessStatusCode();
+                break;
             }
             catch (Exception) when (started.Elapsed < TimeSpan.FromMinutes(2))
             {
