@@ -2,7 +2,8 @@
 // with ClientTemplate and Menu as plain declared controls. Not the maker's code. The grid renders a
 // plain table of the current page of its data, sorted, with headings that sort and a footer of page
 // links. In Client mode those post back; in Callback mode they ask the page again with
-// Cart_<ClientID>_Callback and the grid answers with its own HTML only.
+// Cart_<ClientID>_Callback and the grid answers with its own HTML only, whose rows, sort links and page
+// links take the place of the old ones under the headings the page gave.
 namespace ComponentArt.Web.UI
 {
     using System;
@@ -94,7 +95,12 @@ namespace ComponentArt.Web.UI
   var el = document.getElementById(id), x = new XMLHttpRequest();
   x.open('GET', location.pathname + location.search + (location.search ? '&' : '?') + 'Cart_' + id + '_Callback=' + encodeURIComponent(arg)
     + '&Cart_' + id + '_State=' + encodeURIComponent(el.getAttribute('data-page') + ':' + el.getAttribute('data-sort')));
-  x.onload = function () { el.outerHTML = x.responseText; };
+  x.onload = function () {
+    var box = document.createElement('div'), headings = el.querySelectorAll('th a');
+    box.innerHTML = x.responseText;
+    box.firstChild.querySelectorAll('th a').forEach(function (a, i) { a.innerHTML = headings[i].innerHTML; });
+    el.parentNode.replaceChild(box.firstChild, el);
+  };
   x.send();
 }";
 
@@ -179,6 +185,7 @@ namespace ComponentArt.Web.UI
             {
                 return;
             }
+            RunningMode = GridRunningMode.Callback;
             string[] state = (Page.Request["Cart_" + ClientID + "_State"] ?? "0:").Split(new[] { ':' }, 2);
             CurrentPageIndex = int.Parse(state[0]);
             Sort = state.Length > 1 ? state[1] : string.Empty;
