@@ -35,7 +35,7 @@
     <td><div id="divSimpleSearch2"><priveren:ImageLinkButton id="lnkGo" OnClick="lnkSearch_Click" runat="server" /></div></td>
     <td><div id="divSimpleSearch3"><a href="#" onclick="return ShowAdvancedSearch()"><%= ResourceText.GetString("AdvancedSearchText") %></a></div></td>
   </tr></table>
-  <div id="divSearch" style="display:none"><uc:Search1 id="ucSearch" runat="server" /></div>
+  <uc:Search1 id="ucSearch" runat="server" />
   <ComponentArt:ClientTemplate id="LoadingFeedbackTemplate" runat="server" />
   <ComponentArt:ClientTemplate id="SliderTemplate_Client" runat="server" />
   <div id="divGrid" onclick="OpenPreview(event)">
