@@ -38,6 +38,9 @@ public static class TestStore
                   <recipient name="Berg, Carl" address="carl@example.com" />
                   <recipient name="White, Dana" address="dana@example.com" />
                 </contact>
+                <contact id="6" type="G" first="" last="" display="Office" email="">
+                  <recipient name="Stone, Bob" address="bob@example.com" />
+                </contact>
               </folder>
               <folder id="2" name="Friends" writeable="true">
                 <contact id="4" type="C" first="Dana" last="White" display="White, Dana" email="dana@example.com" />

@@ -75,8 +75,15 @@ namespace Priveren.Web.Mail
             {
                 saved.Id = contacts.Descendants("contact").Select(c => (int)c.Attribute("id")).DefaultIfEmpty(0).Max() + 1;
             }
-            folder.Elements("contact").Where(c => (int)c.Attribute("id") == saved.Id).Remove();
-            folder.Add(saved.ToXml());
+            XElement stored = folder.Elements("contact").FirstOrDefault(c => (int)c.Attribute("id") == saved.Id);
+            if (stored != null)
+            {
+                stored.ReplaceWith(saved.ToXml());
+            }
+            else
+            {
+                folder.Add(saved.ToXml());
+            }
             contacts.Save(file);
         }
 
