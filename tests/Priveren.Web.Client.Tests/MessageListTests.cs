@@ -25,6 +25,7 @@ public class MessageListTests(SiteFixture site)
         Assert.Contains("onclick=\"return ReplyClick()\"", browser.Html);
         Assert.Contains("var sCurrentFolder='INBOX';", browser.Html);
         Assert.Matches("action=deleteselected&sectoken=[0-9A-F]{32}&id=", browser.Html);
+        Assert.Contains("setTimeout(\"UpdateUnreadCounts();AutoRefresh();\",'60000');", browser.Html);
         Assert.DoesNotContain("style.visibility = 'hidden'", browser.Html);
     }
 

@@ -28,8 +28,10 @@ public sealed class SiteFixture : IDisposable
         Store = Path.Combine(temp, "store");
         TestStore.Write(Store);
         string config = File.ReadAllText(Path.Combine(webRoot, "web.config"));
-        config = Regex.Replace(config, "key=\"MailRoot\" value=\"[^\"]*\"", $"key=\"MailRoot\" value=\"{Store}\"");
-        config = Regex.Replace(config, "key=\"CallbackThreshold\" value=\"[^\"]*\"", $"key=\"CallbackThreshold\" value=\"{CallbackThreshold}\"");
+        foreach (var (key, value) in new[] { ("MailRoot", Store), ("CallbackThreshold", CallbackThreshold.ToString()), ("AutoRefresh", "60") })
+        {
+            config = Regex.Replace(config, $"key=\"{key}\" value=\"[^\"]*\"", $"key=\"{key}\" value=\"{value}\"");
+        }
         File.WriteAllText(Path.Combine(webRoot, "web.config"), config);
 
         var listener = new TcpListener(IPAddress.Loopback, 0);
