@@ -44,7 +44,7 @@ namespace Priveren.Web.Mail
         {
             foreach (IMailFolder folder in folders)
             {
-                if (string.Compare(folder.Name, name, true) == 0)
+                if (string.Compare(folder.Name, name) == 0)
                 {
                     return folder;
                 }
@@ -128,10 +128,11 @@ namespace Priveren.Web.Mail
         /// </summary>
         public DataSet GetSearchedMessagesAsDataSet(UserData user, string folder, string charset, string criteria, string resultsFileName, bool hasAttachment)
         {
-            MatchCollection keys = SearchKey.Matches(criteria);
+            var keys = SearchKey.Matches(criteria).Cast<Match>()
+                .Select(key => new { Name = key.Groups[1].Value, Value = Regex.Replace(key.Groups[2].Value, @"\\(.)", "$1") }).ToList();
             DataSet results = ListMessages(message =>
                 (!hasAttachment || message.Attachments.Any()) &&
-                keys.Cast<Match>().All(key => SearchText(message, key.Groups[1].Value).IndexOf(Regex.Replace(key.Groups[2].Value, @"\\(.)", "$1"), StringComparison.OrdinalIgnoreCase) != -1));
+                keys.All(key => SearchText(message, key.Name).IndexOf(key.Value, StringComparison.OrdinalIgnoreCase) != -1));
             results.WriteXml(Path.Combine(userFolder, resultsFileName));
             return results;
         }
@@ -142,13 +143,13 @@ namespace Priveren.Web.Mail
             switch (key.ToUpper())
             {
                 case "TEXT":
-                    return new StoreMessage(message).Header + "\n" + message.Subject + "\n" + Addresses(message.From, true) + "\n" + Addresses(message.To, true) + "\n" + body;
+                    return new StoreMessage(message).Header + "\n" + message.Subject + "\n" + Addresses(message.From) + "\n" + Addresses(message.To) + "\n" + body;
                 case "FROM":
-                    return Addresses(message.From, true);
+                    return Addresses(message.From);
                 case "TO":
-                    return Addresses(message.To, true);
+                    return Addresses(message.To);
                 case "CC":
-                    return Addresses(message.Cc, true);
+                    return Addresses(message.Cc);
                 case "SUBJECT":
                     return message.Subject ?? string.Empty;
                 case "BODY":
@@ -159,11 +160,19 @@ namespace Priveren.Web.Mail
         }
 
         /// <summary>
-        /// Joins the addresses of a header: for the list their names (or addresses), for a search names and addresses.
+        /// The names and addresses of a header, one a line, for a search.
         /// </summary>
-        private static string Addresses(InternetAddressList list, bool forSearch)
+        private static string Addresses(InternetAddressList list)
         {
-            return string.Join(forSearch ? "\n" : ", ", list.Mailboxes.Select(m => forSearch ? m.Name + " " + m.Address : string.IsNullOrEmpty(m.Name) ? m.Address : m.Name));
+            return string.Join("\n", list.Mailboxes.Select(m => m.Name + " " + m.Address));
+        }
+
+        /// <summary>
+        /// The names (or addresses, where there is no name) of a header, for the list.
+        /// </summary>
+        private static string Names(InternetAddressList list)
+        {
+            return string.Join(", ", list.Mailboxes.Select(m => string.IsNullOrEmpty(m.Name) ? m.Address : m.Name));
         }
 
         private DataSet ListMessages(Func<MimeMessage, bool> filter)
@@ -189,8 +198,8 @@ namespace Priveren.Web.Mail
                 {
                     message.WriteTo(size);
                     table.Rows.Add(i + 1, (message.Headers["Status"] ?? string.Empty).Contains("R") ? string.Empty : "&#9679;",
-                        message.Attachments.Any() ? "&#128206;" : string.Empty, HttpUtility.HtmlEncode(Addresses(message.To, false)),
-                        HttpUtility.HtmlEncode(Addresses(message.From, false)), HttpUtility.HtmlEncode(message.Subject), message.Date.DateTime, (int)size.Length);
+                        message.Attachments.Any() ? "&#128206;" : string.Empty, HttpUtility.HtmlEncode(Names(message.To)),
+                        HttpUtility.HtmlEncode(Names(message.From)), HttpUtility.HtmlEncode(message.Subject), message.Date.DateTime, (int)size.Length);
                 }
             }
             DataSet list = new DataSet("MessageList");
