@@ -90,8 +90,7 @@ public class ContactGroupTests(SiteFixture site)
 
     private Browser Page(string path)
     {
-        var browser = site.NewBrowser();
-        browser.SignIn("ann", "ann-pw");
+        var browser = site.SignedIn("ann", "ann-pw");
         browser.Get(path);
         return browser;
     }

@@ -9,7 +9,7 @@ public class MessageListTests(SiteFixture site)
     [Fact]
     public void InboxListsItsMessagesWithColumnsHeaderAndButtons()
     {
-        var browser = SignedIn();
+        var browser = site.SignedIn("ann", "ann-pw");
 
         browser.Get("MsgList.aspx");
 
@@ -32,7 +32,7 @@ public class MessageListTests(SiteFixture site)
     [Fact]
     public void SentShowsToInsteadOfFrom()
     {
-        var browser = SignedIn();
+        var browser = site.SignedIn("ann", "ann-pw");
 
         browser.Get("MsgList.aspx?folder=Sent");
 
@@ -45,7 +45,7 @@ public class MessageListTests(SiteFixture site)
     [Fact]
     public void MoveToListHoldsEveryFolderAndSubfolderButTheCurrentOne()
     {
-        var browser = SignedIn();
+        var browser = site.SignedIn("ann", "ann-pw");
 
         browser.Get("MsgList.aspx?folder=Work");
 
@@ -57,7 +57,7 @@ public class MessageListTests(SiteFixture site)
     [Fact]
     public void EmptyFolderWithModifiedUtf7NameIsDecodedWithButtonsDisabledAndPagerHidden()
     {
-        var browser = SignedIn();
+        var browser = site.SignedIn("ann", "ann-pw");
 
         browser.Get("MsgList.aspx?folder=" + Uri.EscapeDataString("Entw&APw-rfe"));
 
@@ -72,7 +72,7 @@ public class MessageListTests(SiteFixture site)
     [Fact]
     public void UnknownFolderShowsThePageWithoutGrid()
     {
-        var browser = SignedIn();
+        var browser = site.SignedIn("ann", "ann-pw");
 
         browser.Get("MsgList.aspx?folder=Nowhere");
 
@@ -93,7 +93,7 @@ public class MessageListTests(SiteFixture site)
     [Fact]
     public void ClientModePagesAndSortsByPostingBack()
     {
-        var browser = SignedIn();
+        var browser = site.SignedIn("ann", "ann-pw");
         browser.Get("MsgList.aspx?folder=Bulk");
         Assert.Equal(Enumerable.Range(1, 10), browser.Rows("grdMsgList"));
         Assert.Contains("CartGrid(&#39;grdMsgList&#39;,&#39;grdMsgList&#39;,false,&#39;page:1&#39;)", browser.Html);
@@ -109,7 +109,7 @@ public class MessageListTests(SiteFixture site)
     [Fact]
     public void CallbackModeAnswersWithTheGridAlone()
     {
-        var browser = SignedIn();
+        var browser = site.SignedIn("ann", "ann-pw");
         browser.Get("MsgList.aspx?folder=Lists");
         Assert.Contains("CartGrid(&#39;grdMsgList&#39;,&#39;grdMsgList&#39;,true,&#39;page:1&#39;)", browser.Html);
 
@@ -122,13 +122,6 @@ public class MessageListTests(SiteFixture site)
         Assert.Equal(Enumerable.Range(11, 10).Reverse(), browser.Rows("grdMsgList"));
         Assert.Contains("data-sort=\"Subject ASC\"", browser.Html);
         Assert.Contains("CartGrid(&#39;grdMsgList&#39;,&#39;grdMsgList&#39;,true,&#39;sort:Subject DESC&#39;)", browser.Html);
-    }
-
-    private Browser SignedIn()
-    {
-        var browser = site.NewBrowser();
-        browser.SignIn("ann", "ann-pw");
-        return browser;
     }
 
     private static List<string> Headings(Browser browser) =>

@@ -132,8 +132,7 @@ public class PreviewTests(SiteFixture site)
 
     private Browser Inbox(string user, string password)
     {
-        var browser = site.NewBrowser();
-        browser.SignIn(user, password);
+        var browser = site.SignedIn(user, password);
         browser.Get("MsgList.aspx?folder=INBOX");
         return browser;
     }

@@ -59,8 +59,7 @@ public class SearchTests(SiteFixture site)
 
     private Browser Inbox()
     {
-        var browser = site.NewBrowser();
-        browser.SignIn("ann", "ann-pw");
+        var browser = site.SignedIn("ann", "ann-pw");
         browser.Get("MsgList.aspx?folder=INBOX");
         return browser;
     }

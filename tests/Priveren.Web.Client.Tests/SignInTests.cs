@@ -8,8 +8,7 @@ public class SignInTests(SiteFixture site)
     [Fact]
     public void RightPasswordOpensTheFramesetWithASession()
     {
-        var browser = site.NewBrowser();
-        browser.SignIn("ann", "ann-pw");
+        var browser = site.SignedIn("ann", "ann-pw");
 
         Assert.Equal("/Default.aspx", browser.Url);
         Assert.Contains("src=\"Toolbar1.aspx\"", browser.Html);
@@ -24,8 +23,7 @@ public class SignInTests(SiteFixture site)
     {
         foreach (var (user, password) in new[] { ("ann", "wrong"), ("nobody", "ann-pw"), ("ann", ""), ("", "ann-pw") })
         {
-            var browser = site.NewBrowser();
-            browser.SignIn(user, password);
+            var browser = site.SignedIn(user, password);
 
             Assert.Equal("/Login.aspx", browser.Url);
             Assert.Equal("The user name or password is wrong.", browser.Text("lblMessage"));
@@ -37,8 +35,7 @@ public class SignInTests(SiteFixture site)
     [Fact]
     public void SignOutEndsTheSession()
     {
-        var browser = site.NewBrowser();
-        browser.SignIn("ann", "ann-pw");
+        var browser = site.SignedIn("ann", "ann-pw");
 
         browser.Get("logout.aspx");
 
@@ -50,8 +47,7 @@ public class SignInTests(SiteFixture site)
     [Fact]
     public void ToolbarShowsAPlainUserHtmlEncodedWithoutAdminLink()
     {
-        var browser = site.NewBrowser();
-        browser.SignIn("tom&co", "tom-pw");
+        var browser = site.SignedIn("tom&co", "tom-pw");
 
         browser.Get("Toolbar1.aspx");
 
@@ -63,10 +59,8 @@ public class SignInTests(SiteFixture site)
     [Fact]
     public void ToolbarGivesAdminsTheWebAdminAndListOwnersTheListAdminLink()
     {
-        var admin = site.NewBrowser();
-        admin.SignIn("admin", "admin-pw");
-        var owner = site.NewBrowser();
-        owner.SignIn("lisa", "lisa-pw");
+        var admin = site.SignedIn("admin", "admin-pw");
+        var owner = site.SignedIn("lisa", "lisa-pw");
 
         admin.Get("Toolbar1.aspx");
         owner.Get("Toolbar1.aspx");

@@ -64,6 +64,13 @@ public sealed class SiteFixture : IDisposable
 
     public Browser NewBrowser() => new(BaseAddress);
 
+    public Browser SignedIn(string user, string password)
+    {
+        var browser = NewBrowser();
+        browser.SignIn(user, password);
+        return browser;
+    }
+
     public void Dispose()
     {
         site.Kill(entireProcessTree: true);
