@@ -34,9 +34,11 @@ public sealed class Browser(Uri baseAddress)
         {
             form[field.Key] = field.Value;
         }
-        string action = WebUtility.HtmlDecode(Attribute(Regex.Match(Html, "<form[^>]*>").Value, "action"));
-        return Send(new HttpRequestMessage(HttpMethod.Post, action) { Content = new FormUrlEncodedContent(form) });
+        return Post(WebUtility.HtmlDecode(Attribute(Regex.Match(Html, "<form[^>]*>").Value, "action")), form);
     }
+
+    public string Post(string path, Dictionary<string, string> fields) =>
+        Send(new HttpRequestMessage(HttpMethod.Post, path) { Content = new FormUrlEncodedContent(fields) });
 
     public void SignIn(string user, string password)
     {

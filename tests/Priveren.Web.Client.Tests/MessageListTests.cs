@@ -9,6 +9,7 @@ public class MessageListTests(SiteFixture site)
     [Fact]
     public void InboxListsItsMessagesWithColumnsHeaderAndButtons()
     {
+        TestStore.WriteInbox(site.Store);
         var browser = site.SignedIn("ann", "ann-pw");
 
         browser.Get("MsgList.aspx");

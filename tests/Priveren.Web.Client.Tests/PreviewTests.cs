@@ -65,6 +65,7 @@ public class PreviewTests(SiteFixture site)
     [Fact]
     public void PreviewedMessageTurnsReadInTheList()
     {
+        TestStore.WriteInbox(site.Store);
         var browser = Inbox("ann", "ann-pw");
         Assert.Contains("<td style=\"display:none\">1</td><td>&#9679;</td>", browser.Html);
 

@@ -14,15 +14,9 @@ public static class TestStore
             lisa:lisa-pw:0:0:0:1
             tom&co:tom-pw:0:0:0:0
             carl:carl-pw:0:0:0:0
+            dora:dora-pw:0:0:0:0
             """);
-        Write(root, "ann/INBOX.mbx",
-            Message("Bob Stone <bob@example.com>", "Quarterly report", "Hi Ann,\nthe figures look good.", "Cc: Carl Berg <carl@example.com>\n")
-            + Message("Carl Berg <carl@example.com>", "Photos \"best of\"", "",
-                "Status: RO\nContent-Type: multipart/mixed; boundary=\"b1\"\n\n--b1\nContent-Type: text/plain\n\nThe photos are attached.\n"
-                + "--b1\nContent-Type: application/pdf; name=\"trip.pdf\"\nContent-Disposition: attachment; filename=\"trip.pdf\"\n"
-                + "Content-Transfer-Encoding: base64\n\nJVBERi0xLjQK\n--b1--\n")
-            + Message("Shop <news@shop.example>", "Offers", "<p>Half price</p><script>alert('x')</script>", "Content-Type: text/html\n")
-            + Message("=?utf-8?q?J=C3=BCrgen_M=C3=BCller?= <juergen@example.de>", "Hello", "Greetings from Berlin", "Status: RO\n"));
+        WriteInbox(root);
         Write(root, "ann/Sent.mbx", Message("Ann Lee <ann@example.com>", "Re: Quarterly report", "Thanks", "", "Bob Stone <bob@example.com>"));
         Write(root, "ann/Work.mbx", Message("Bob Stone <bob@example.com>", "Kickoff", "Monday"));
         Write(root, "ann/Work/Reports.mbx", Message("Bob Stone <bob@example.com>", "Week 45", "Report"));
@@ -54,16 +48,29 @@ public static class TestStore
     }
 
     /// <summary>
+    /// Writes ann's INBOX as it is at the start: messages 1 and 3 unread, 2 with an attachment, 4 with an encoded From.
+    /// </summary>
+    public static void WriteInbox(string root) =>
+        Write(root, "ann/INBOX.mbx",
+            Message("Bob Stone <bob@example.com>", "Quarterly report", "Hi Ann,\nthe figures look good.", "Cc: Carl Berg <carl@example.com>\n")
+            + Message("Carl Berg <carl@example.com>", "Photos \"best of\"", "",
+                "Status: RO\nContent-Type: multipart/mixed; boundary=\"b1\"\n\n--b1\nContent-Type: text/plain\n\nThe photos are attached.\n"
+                + "--b1\nContent-Type: application/pdf; name=\"trip.pdf\"\nContent-Disposition: attachment; filename=\"trip.pdf\"\n"
+                + "Content-Transfer-Encoding: base64\n\nJVBERi0xLjQK\n--b1--\n")
+            + Message("Shop <news@shop.example>", "Offers", "<p>Half price</p><script>alert('x')</script>", "Content-Type: text/html\n")
+            + Message("=?utf-8?q?J=C3=BCrgen_M=C3=BCller?= <juergen@example.de>", "Hello", "Greetings from Berlin", "Status: RO\n"));
+
+    /// <summary>
     /// Messages numbered 1.. whose subjects ("Subject 01", ...) sort the other way round to their order.
     /// </summary>
-    private static string Messages(int count) =>
+    public static string Messages(int count) =>
         string.Concat(Enumerable.Range(1, count).Select(i => Message("Dana White <dana@example.com>", $"Subject {count + 1 - i:00}", "Text")));
 
     private static string Message(string from, string subject, string body, string headers = "", string to = "Ann Lee <ann@example.com>") =>
         $"From sender Mon Nov  2 09:15:00 2026\nFrom: {from}\nTo: {to}\nSubject: {subject}\nDate: Mon, 2 Nov 2026 09:15:00 +0000\n{headers}"
         + (headers.Contains("boundary") ? "" : $"\n{body}\n") + "\n";
 
-    private static void Write(string root, string path, string text)
+    public static void Write(string root, string path, string text)
     {
         Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(root, path)));
         File.WriteAllText(Path.Combine(root, path), text);

@@ -25,7 +25,15 @@ namespace Priveren.Web.Mail
         string DisplayName { get; }
         ArrayList SubFolders { get; }
 
+        /// <summary>Gets a message and marks it read in the store; null if there is none.</summary>
         IMessage GetMessage(uint sequenceNumber);
+
+        void CopyMessages(uint[] sequenceNumbers, IMailFolder destination);
+        void MoveMessages(uint[] sequenceNumbers, IMailFolder destination);
+        void DeleteMessages(uint[] sequenceNumbers);
+        void MarkUnread(uint[] sequenceNumbers);
+        void DeleteAllMessages();
+        void GetMessageCounts(out int total, out int unread);
 
         /// <summary>
         /// The folder's list table: SeqNo, unread marker, attachment marker, To, From, Subject, Received, Size.
@@ -48,6 +56,9 @@ namespace Priveren.Web.Mail
         string Subject { get; }
         string Body { get; }
         ArrayList Attachments { get; }
+
+        /// <summary>The decoded content of the part with this reference, and its content type; null if there is none.</summary>
+        byte[] GetPartContent(string partReference, out string contentType);
     }
 
     public interface IAddress

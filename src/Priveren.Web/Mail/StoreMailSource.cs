@@ -103,7 +103,50 @@ namespace Priveren.Web.Mail
         public IMessage GetMessage(uint sequenceNumber)
         {
             List<MimeMessage> messages = ReadMessages();
-            return sequenceNumber >= 1 && sequenceNumber <= messages.Count ? new StoreMessage(messages[(int)sequenceNumber - 1]) : null;
+            if (sequenceNumber < 1 || sequenceNumber > messages.Count)
+            {
+                return null;
+            }
+            MimeMessage message = messages[(int)sequenceNumber - 1];
+            if (!IsRead(message))
+            {
+                SetStatus(message, true);
+                WriteMessages((seq, m) => { if (seq == sequenceNumber) { SetStatus(m, true); } return true; }, this, FileMode.Create);
+            }
+            return new StoreMessage(message);
+        }
+
+        public void CopyMessages(uint[] sequenceNumbers, IMailFolder destination)
+        {
+            WriteMessages((seq, m) => sequenceNumbers.Contains(seq), (StoreMailFolder)destination, FileMode.Append);
+        }
+
+        public void MoveMessages(uint[] sequenceNumbers, IMailFolder destination)
+        {
+            CopyMessages(sequenceNumbers, destination);
+            DeleteMessages(sequenceNumbers);
+        }
+
+        public void DeleteMessages(uint[] sequenceNumbers)
+        {
+            WriteMessages((seq, m) => !sequenceNumbers.Contains(seq), this, FileMode.Create);
+        }
+
+        public void MarkUnread(uint[] sequenceNumbers)
+        {
+            WriteMessages((seq, m) => { if (sequenceNumbers.Contains(seq)) { SetStatus(m, false); } return true; }, this, FileMode.Create);
+        }
+
+        public void DeleteAllMessages()
+        {
+            WriteMessages((seq, m) => false, this, FileMode.Create);
+        }
+
+        public void GetMessageCounts(out int total, out int unread)
+        {
+            List<MimeMessage> messages = ReadMessages();
+            total = messages.Count;
+            unread = messages.Count(m => !IsRead(m));
         }
 
         /// <summary>
@@ -197,7 +240,7 @@ namespace Priveren.Web.Mail
                 using (MeasuringStream size = new MeasuringStream())
                 {
                     message.WriteTo(size);
-                    table.Rows.Add(i + 1, (message.Headers["Status"] ?? string.Empty).Contains("R") ? string.Empty : "&#9679;",
+                    table.Rows.Add(i + 1, IsRead(message) ? string.Empty : "&#9679;",
                         message.Attachments.Any() ? "&#128206;" : string.Empty, HttpUtility.HtmlEncode(Names(message.To)),
                         HttpUtility.HtmlEncode(Names(message.From)), HttpUtility.HtmlEncode(message.Subject), message.Date.DateTime, (int)size.Length);
                 }
@@ -207,7 +250,10 @@ namespace Priveren.Web.Mail
             return list;
         }
 
-        private List<MimeMessage> ReadMessages()
+        /// <summary>
+        /// Reads the folder's messages and, where markers is given, their mbox "From " lines.
+        /// </summary>
+        private List<MimeMessage> ReadMessages(List<string> markers = null)
         {
             List<MimeMessage> messages = new List<MimeMessage>();
             using (FileStream stream = File.OpenRead(path))
@@ -216,9 +262,53 @@ namespace Priveren.Web.Mail
                 while (stream.Length > 0 && !parser.IsEndOfStream)
                 {
                     messages.Add(parser.ParseMessage());
+                    markers?.Add(parser.MboxMarker);
                 }
             }
             return messages;
+        }
+
+        /// <summary>
+        /// Writes the messages of this folder that keep returns true for (by sequence number; keep may change them)
+        /// to the target folder's file: FileMode.Create replaces it, FileMode.Append adds to it.
+        /// </summary>
+        private void WriteMessages(Func<uint, MimeMessage, bool> keep, StoreMailFolder target, FileMode mode)
+        {
+            List<string> markers = new List<string>();
+            List<MimeMessage> messages = ReadMessages(markers);
+            List<int> kept = Enumerable.Range(0, messages.Count).Where(i => keep((uint)i + 1, messages[i])).ToList();
+            FormatOptions options = FormatOptions.Default.Clone();
+            options.NewLineFormat = NewLineFormat.Unix;
+            using (FileStream stream = new FileStream(target.path, mode))
+            {
+                foreach (int i in kept)
+                {
+                    byte[] marker = Encoding.UTF8.GetBytes((stream.Position > 0 ? "\n" : string.Empty) + markers[i] + "\n");
+                    stream.Write(marker, 0, marker.Length);
+                    messages[i].WriteTo(options, stream);
+                }
+            }
+        }
+
+        private static bool IsRead(MimeMessage message)
+        {
+            return (message.Headers["Status"] ?? string.Empty).Contains("R");
+        }
+
+        /// <summary>
+        /// Sets or clears the R (read) of the message's Status header.
+        /// </summary>
+        private static void SetStatus(MimeMessage message, bool read)
+        {
+            string status = (read ? "R" : string.Empty) + (message.Headers["Status"] ?? string.Empty).Replace("R", string.Empty);
+            if (status.Length == 0)
+            {
+                message.Headers.Remove("Status");
+            }
+            else
+            {
+                message.Headers["Status"] = status;
+            }
         }
     }
 
@@ -282,16 +372,44 @@ namespace Priveren.Web.Mail
             get
             {
                 ArrayList attachments = new ArrayList();
-                MimeIterator part = new MimeIterator(message);
-                while (part.MoveNext())
+                foreach (KeyValuePair<string, MimePart> part in Parts())
                 {
-                    MimePart attachment = part.Current as MimePart;
-                    if (attachment != null && attachment.IsAttachment)
+                    if (part.Value.IsAttachment)
                     {
-                        attachments.Add(new StoreAttachment(attachment.FileName ?? string.Empty, part.PathSpecifier, attachment.ContentTransferEncoding.ToString()));
+                        attachments.Add(new StoreAttachment(part.Value.FileName ?? string.Empty, part.Key, part.Value.ContentTransferEncoding.ToString()));
                     }
                 }
                 return attachments;
+            }
+        }
+
+        public byte[] GetPartContent(string partReference, out string contentType)
+        {
+            MimePart part = Parts().Where(p => p.Key == partReference).Select(p => p.Value).FirstOrDefault();
+            contentType = part?.ContentType.MimeType;
+            if (part == null)
+            {
+                return null;
+            }
+            using (MemoryStream content = new MemoryStream())
+            {
+                part.Content.DecodeTo(content);
+                return content.ToArray();
+            }
+        }
+
+        /// <summary>
+        /// The leaf parts of the message with their part references (IMAP part specifiers such as "2" or "1.2").
+        /// </summary>
+        private IEnumerable<KeyValuePair<string, MimePart>> Parts()
+        {
+            MimeIterator part = new MimeIterator(message);
+            while (part.MoveNext())
+            {
+                if (part.Current is MimePart)
+                {
+                    yield return new KeyValuePair<string, MimePart>(part.PathSpecifier, (MimePart)part.Current);
+                }
             }
         }
 

@@ -4,13 +4,15 @@
 <%@ Register TagPrefix="priveren" Namespace="Priveren.Web.Common" Assembly="Priveren.Web.Client" %>
 <%@ Register TagPrefix="uc" TagName="Search1" Src="Search1.ascx" %>
 <html>
-<head runat="server"><title></title><link rel="stylesheet" href="client.css"></head>
+<head runat="server"><title></title><link rel="stylesheet" href="client.css"><script src="prototype.js"></script></head>
 <body>
 <form id="Form1" runat="server">
   <asp:Literal id="litRefresh" runat="server" />
   <input type="hidden" id="hdnIsSafari" runat="server" />
   <input type="hidden" id="hdnKeyPressAction" runat="server" />
   <input type="hidden" id="hdnSearchStatus" runat="server" />
+  <input type="hidden" id="hdnTotalCount" runat="server" />
+  <input type="hidden" id="hdnUnreadCount" runat="server" />
   <asp:Label id="lblHeader" CssClass="Header" runat="server" />
   <div class="Toolbar">
     <priveren:ImageLinkButton id="lnkCompose" runat="server" />
@@ -38,7 +40,7 @@
   <uc:Search1 id="ucSearch" runat="server" />
   <ComponentArt:ClientTemplate id="LoadingFeedbackTemplate" runat="server" />
   <ComponentArt:ClientTemplate id="SliderTemplate_Client" runat="server" />
-  <div id="divGrid" onclick="OpenPreview(event)">
+  <div id="divGrid" onclick="RowClick(event)" oncontextmenu="ShowRowMenu(event)">
     <ComponentArt:Grid id="grdMsgList" PageSize="10" runat="server" OnNeedRebind="grdMsgList_NeedRebind" OnNeedDataSource="grdMsgList_NeedDataSource"
         OnPageIndexChanged="grdMsgList_PageIndexChanged" OnSortCommand="grdMsgList_SortCommand">
       <Levels>
@@ -58,18 +60,6 @@
     </ComponentArt:Grid>
   </div>
 </form>
-<script type="text/javascript">
-function ShowAdvancedSearch() {
-  document.getElementById('hdnSearchStatus').value = 'block';
-  document.getElementById('divSearch').style.display = 'block';
-  for (var i = 1; i <= 3; i++) document.getElementById('divSimpleSearch' + i).style.display = 'none';
-  document.getElementById('divSearchHeader').innerHTML = '<b>' + sAdvSearchText + '<\/b>';
-  return false;
-}
-function OpenPreview(e) {
-  var row = e.target.closest('tr.GridRow');
-  if (row && bPreviewPaneExists && parent.frames['preview']) parent.frames['preview'].location = 'Preview.aspx?seqnum=' + row.getAttribute('data-key');
-}
-</script>
+<script src="MsgList.js"></script>
 </body>
 </html>

@@ -122,6 +122,8 @@ namespace Priveren.Web.Client {
                     }
 
                     var itemCount = msgListDataTable.Tables[0].Rows.Count;
+                    this.hdnTotalCount.Value = itemCount.ToString();
+                    this.hdnUnreadCount.Value = msgListDataTable.Tables[0].Select("Unread <> ''").Length.ToString();
                     string clientScript;
 
                     if (itemCount == 0) {
