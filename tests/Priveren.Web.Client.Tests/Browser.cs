@@ -1,4 +1,6 @@
 using System.Net;
+using System.Net.Http.Headers;
+using System.Text;
 using System.Text.RegularExpressions;
 
 namespace Priveren.Web.Client.Tests;
@@ -14,6 +16,11 @@ public sealed class Browser(Uri baseAddress)
     public string Url { get; private set; }
 
     public HttpStatusCode Status { get; private set; }
+
+    /// <summary>The bytes and the content headers of the last answer.</summary>
+    public byte[] Body { get; private set; }
+
+    public HttpContentHeaders Headers { get; private set; }
 
     /// <summary>The HTML of the last page.</summary>
     public string Html { get; private set; }
@@ -63,7 +70,9 @@ public sealed class Browser(Uri baseAddress)
         using var response = http.Send(request);
         Url = response.RequestMessage.RequestUri.AbsolutePath;
         Status = response.StatusCode;
-        return Html = response.Content.ReadAsStringAsync().Result;
+        Body = response.Content.ReadAsByteArrayAsync().Result;
+        Headers = response.Content.Headers;
+        return Html = Encoding.UTF8.GetString(Body);
     }
 
     private static string Attribute(string tag, string name) =>

@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using Xunit;
 
@@ -49,6 +50,29 @@ public class PreviewTests(SiteFixture site)
             + "<IMG SRC=images/fileicons/blank.gif BORDER=0 align=\"absmiddle\">trip.pdf</a>", browser.Html);
         browser.Get("images/fileicons/blank.gif");
         Assert.Equal(System.Net.HttpStatusCode.OK, browser.Status);
+    }
+
+    [Fact]
+    public void AttachmentLinkDownloadsTheDecodedPart()
+    {
+        var browser = Inbox("ann", "ann-pw");
+        browser.Get("Preview.aspx?seqnum=2");
+
+        browser.Get(System.Net.WebUtility.HtmlDecode(Regex.Match(browser.Html, "href=\"(DownLoad.aspx[^\"]*)").Groups[1].Value));
+
+        Assert.Equal("%PDF-1.4\n"u8.ToArray(), browser.Body);
+        Assert.Equal("application/pdf", browser.Headers.ContentType.MediaType);
+        Assert.Equal("attachment; filename=trip.pdf", browser.Headers.ContentDisposition.ToString());
+    }
+
+    [Fact]
+    public void DownloadOfAPartThatIsNotThereIsNotFound()
+    {
+        var browser = Inbox("ann", "ann-pw");
+
+        browser.Get("DownLoad.aspx?MailboxName=INBOX&SequenceNumber=2&FileName=trip.pdf&PartReference=3&Encoding=Base64");
+
+        Assert.Equal(System.Net.HttpStatusCode.NotFound, browser.Status);
     }
 
     [Fact]

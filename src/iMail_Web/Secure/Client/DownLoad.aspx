@@ -1,0 +1,1 @@
+<%@ Page Language="C#" Inherits="Priveren.Web.Client.DownLoad" %>
