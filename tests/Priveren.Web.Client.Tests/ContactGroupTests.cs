@@ -86,6 +86,47 @@ public class ContactGroupTests(SiteFixture site)
         Assert.Equal(before, File.ReadAllText(ContactsFile));
     }
 
+    [Fact]
+    public void ContactsPageOfTheToolbarListsTheFoldersContactsAndGroups()
+    {
+        var browser = site.SignedIn("ann", "ann-pw");
+        browser.Get("Toolbar1.aspx");
+
+        browser.Get(Regex.Match(browser.Html, "href=\"(Contacts.aspx[^\"]*)\"").Groups[1].Value);
+
+        Assert.Contains("<tr><td>Stone, Bob</td><td>bob@example.com</td></tr>", browser.Html);
+        Assert.Contains("<tr><td><a href=\"ContactGroup.aspx?id=6\">Office</a></td><td>bob@example.com</td></tr>", browser.Html);
+        Assert.DoesNotContain("White, Dana", browser.Html);
+        var options = Regex.Matches(browser.Html, "<option (?:selected=\"selected\" )?value=\"([^\"]*)\">([^<]*)").Select(m => m.Groups[1].Value + "=" + m.Groups[2].Value);
+        Assert.Equal(["1=Contacts", "2=Friends", "3=Sales (bob)", "0=Public contacts"], options);
+        Assert.Contains("<option selected=\"selected\" value=\"1\">", browser.Html);
+        Assert.Contains("href=\"ContactGroup.aspx\">New contact group</a>", browser.Html);
+    }
+
+    [Fact]
+    public void GroupSavedFromASecondFolderIsListedOnTheContactsPageItReturnsTo()
+    {
+        var browser = Page("Contacts.aspx?cf=2");
+        browser.Get("ContactGroup.aspx");
+
+        Save(browser, "0", "Book club", Member("White, Dana", "dana@example.com", 4, "C", 2));
+
+        Assert.Equal("/Contacts.aspx", browser.Url);
+        Assert.Matches("<a href=\"ContactGroup.aspx\\?id=\\d+\">Book club</a></td><td>dana@example.com</td>", browser.Html);
+        Assert.Equal(["White, Dana <dana@example.com>"], Recipients(Folder(2), "Book club"));
+    }
+
+    [Fact]
+    public void GroupOpenedFromItsLinkInASecondFolderShowsItsMembers()
+    {
+        var browser = Page("Contacts.aspx?cf=2");
+
+        browser.Get(Regex.Match(browser.Html, "href=\"(ContactGroup.aspx\\?id=\\d+)\">Neighbours<").Groups[1].Value);
+
+        Assert.Contains("value=\"Neighbours\" name=\"txtGroupName\"", browser.Html);
+        Assert.Contains("<td>Fox, Gil</td><td>gil@example.com</td><td style=\"display:none\">R</td>", browser.Html);
+    }
+
     private string ContactsFile => Path.Combine(site.Store, "ann", "contacts.xml");
 
     private Browser Page(string path)

@@ -38,6 +38,9 @@ public static class TestStore
               </folder>
               <folder id="2" name="Friends" writeable="true">
                 <contact id="4" type="C" first="Dana" last="White" display="White, Dana" email="dana@example.com" />
+                <contact id="7" type="G" first="" last="" display="Neighbours" email="">
+                  <recipient name="Fox, Gil" address="gil@example.com" />
+                </contact>
               </folder>
               <folder id="3" name="Sales" shared="true" owner="bob" writeable="false" />
             </contacts>

@@ -55,7 +55,7 @@ namespace Priveren.Web.Mail
                     : contact.EmailAddress;
                 contacts.Add(Info(contact.Id, contact.DisplayName, address, contact.ContactType, folderId));
             }
-            IContact group = groupId > 0 ? ContactSource.getContact((int)groupId, (int)folderId) : null;
+            IContact group = groupId > 0 ? Group((int)groupId, (int)folderId) : null;
             if (group != null)
             {
                 foreach (WgsRecipient recipient in group.Recipients)
@@ -64,6 +64,16 @@ namespace Priveren.Web.Mail
                 }
             }
             return contacts;
+        }
+
+        /// <summary>
+        /// The group with that id in the folder listed, else in another folder of the user (contact ids are unique
+        /// across them): ContactGroup lists its first folder beside a group that may lie in another.
+        /// </summary>
+        private IContact Group(int groupId, int folderId)
+        {
+            return new[] { folderId }.Concat(ContactSource.getFolders().Cast<IContactFolder>().Select(f => f.Id))
+                .Select(id => ContactSource.getContact(groupId, id)).FirstOrDefault(c => c != null && c.ContactType == "G");
         }
 
         private ContactInfo Info(int id, string name, string address, string contactType, long folderId)

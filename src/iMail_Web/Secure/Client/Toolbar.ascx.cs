@@ -4,7 +4,7 @@ namespace Priveren.Web.Client
     using System.Web.UI.WebControls;
 
     /// <summary>
-    /// The toolbar: the signed-in user and the links to the mailbox, a new contact group and sign out.
+    /// The toolbar: the signed-in user and the links to the mailbox, the contacts and sign out.
     /// </summary>
     public class Toolbar : UserControl
     {
