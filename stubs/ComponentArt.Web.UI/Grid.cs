@@ -155,7 +155,7 @@ namespace ComponentArt.Web.UI
         }
 
         /// <summary>
-        /// Rows are not selected in this stand-in, so there is nothing to clear.
+        /// Rows are selected by the page's own script, and a page drawn anew starts with none: nothing to clear here.
         /// </summary>
         public void UnSelectAll()
         {
