@@ -102,7 +102,8 @@ namespace Priveren.Web.Mail
 
         public IMessage GetMessage(uint sequenceNumber)
         {
-            List<MimeMessage> messages = ReadMessages();
+            List<string> markers = new List<string>();
+            List<MimeMessage> messages = ReadMessages(markers);
             if (sequenceNumber < 1 || sequenceNumber > messages.Count)
             {
                 return null;
@@ -111,7 +112,7 @@ namespace Priveren.Web.Mail
             if (!IsRead(message))
             {
                 SetStatus(message, true);
-                WriteMessages((seq, m) => { if (seq == sequenceNumber) { SetStatus(m, true); } return true; }, this, FileMode.Create);
+                Write(markers, messages, FileMode.Create);
             }
             return new StoreMessage(message);
         }
@@ -277,11 +278,19 @@ namespace Priveren.Web.Mail
             List<string> markers = new List<string>();
             List<MimeMessage> messages = ReadMessages(markers);
             List<int> kept = Enumerable.Range(0, messages.Count).Where(i => keep((uint)i + 1, messages[i])).ToList();
+            target.Write(kept.Select(i => markers[i]).ToList(), kept.Select(i => messages[i]).ToList(), mode);
+        }
+
+        /// <summary>
+        /// Writes messages to this folder's file, each after its mbox "From " line.
+        /// </summary>
+        private void Write(List<string> markers, List<MimeMessage> messages, FileMode mode)
+        {
             FormatOptions options = FormatOptions.Default.Clone();
             options.NewLineFormat = NewLineFormat.Unix;
-            using (FileStream stream = new FileStream(target.path, mode))
+            using (FileStream stream = new FileStream(path, mode))
             {
-                foreach (int i in kept)
+                for (int i = 0; i < messages.Count; i++)
                 {
                     byte[] marker = Encoding.UTF8.GetBytes((stream.Position > 0 ? "\n" : string.Empty) + markers[i] + "\n");
                     stream.Write(marker, 0, marker.Length);
