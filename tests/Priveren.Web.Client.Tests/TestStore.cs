@@ -51,10 +51,10 @@ public static class TestStore
     }
 
     /// <summary>
-    /// Writes ann's INBOX as it is at the start: messages 1 and 3 unread, 2 with an attachment, 4 with an encoded From.
+    /// Writes ann's (or another user's) INBOX as it is at the start: messages 1 and 3 unread, 2 with an attachment, 4 with an encoded From.
     /// </summary>
-    public static void WriteInbox(string root) =>
-        Write(root, "ann/INBOX.mbx",
+    public static void WriteInbox(string root, string user = "ann") =>
+        Write(root, user + "/INBOX.mbx",
             Message("Bob Stone <bob@example.com>", "Quarterly report", "Hi Ann,\nthe figures look good.", "Cc: Carl Berg <carl@example.com>\n")
             + Message("Carl Berg <carl@example.com>", "Photos \"best of\"", "",
                 "Status: RO\nContent-Type: multipart/mixed; boundary=\"b1\"\n\n--b1\nContent-Type: text/plain\n\nThe photos are attached.\n"
@@ -69,7 +69,7 @@ public static class TestStore
     public static string Messages(int count) =>
         string.Concat(Enumerable.Range(1, count).Select(i => Message("Dana White <dana@example.com>", $"Subject {count + 1 - i:00}", "Text")));
 
-    private static string Message(string from, string subject, string body, string headers = "", string to = "Ann Lee <ann@example.com>") =>
+    public static string Message(string from, string subject, string body, string headers = "", string to = "Ann Lee <ann@example.com>") =>
         $"From sender Mon Nov  2 09:15:00 2026\nFrom: {from}\nTo: {to}\nSubject: {subject}\nDate: Mon, 2 Nov 2026 09:15:00 +0000\n{headers}"
         + (headers.Contains("boundary") ? "" : $"\n{body}\n") + "\n";
 

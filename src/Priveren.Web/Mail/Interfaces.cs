@@ -4,6 +4,7 @@ namespace Priveren.Web.Mail
     using System.Collections;
     using System.Data;
     using IMailAPI_NET;
+    using MimeKit;
 
     /// <summary>
     /// The mail store of one user.
@@ -17,6 +18,12 @@ namespace Priveren.Web.Mail
 
         /// <summary>Gets a folder by its name, such as "INBOX" or "Projects/2026"; null if there is none.</summary>
         IMailFolder GetFolder(string name);
+
+        /// <summary>Hands a message to IMail's delivery: kept in the Sent folder, and put into the INBOX of each recipient who is a user of the store.</summary>
+        void SendMessage(MimeMessage message);
+
+        /// <summary>Keeps a message in the Drafts folder.</summary>
+        void SaveDraft(MimeMessage message);
     }
 
     public interface IMailFolder

@@ -4,6 +4,7 @@ namespace Priveren.Web.Mail
     using System.Collections;
     using System.Collections.Generic;
     using System.Data;
+    using System.Globalization;
     using System.IO;
     using System.Linq;
     using System.Text;
@@ -38,6 +39,31 @@ namespace Priveren.Web.Mail
         public IMailFolder GetFolder(string name)
         {
             return Find(Folders, name);
+        }
+
+        /// <summary>
+        /// The stand-in of IMail's delivery: keeps the message, read, in the Sent folder, and puts it, unread, into the
+        /// INBOX of each recipient who is a user of the store at the MailDomain; other addresses are not relayed.
+        /// </summary>
+        public void SendMessage(MimeMessage message)
+        {
+            StoreMailFolder.Open(userFolder, "Sent").Append(message, true);
+            string root = Path.GetDirectoryName(userFolder);
+            string domain = "@" + AppSettings.GetSetting("MailDomain");
+            List<string> recipients = message.To.Mailboxes.Concat(message.Cc.Mailboxes).Select(m => m.Address).ToList();
+            foreach (string line in File.ReadAllLines(Path.Combine(root, "users.txt")))
+            {
+                string user = line.Split(':')[0];
+                if (!line.StartsWith("#") && recipients.Contains(user + domain, StringComparer.OrdinalIgnoreCase))
+                {
+                    StoreMailFolder.Open(Path.Combine(root, user), "INBOX").Append(message, false);
+                }
+            }
+        }
+
+        public void SaveDraft(MimeMessage message)
+        {
+            StoreMailFolder.Open(userFolder, "Drafts").Append(message, true);
         }
 
         private static IMailFolder Find(ArrayList folders, string name)
@@ -85,6 +111,12 @@ namespace Priveren.Web.Mail
         public ArrayList SubFolders
         {
             get { return List(userFolder, Path.ChangeExtension(path, null), Name + "/"); }
+        }
+
+        /// <summary>The top folder of that name in a user's store folder, whether its file is there yet or not.</summary>
+        internal static StoreMailFolder Open(string userFolder, string name)
+        {
+            return new StoreMailFolder(userFolder, Path.Combine(userFolder, name + ".mbx"), name);
         }
 
         internal static ArrayList List(string userFolder, string directory, string parentName)
@@ -148,6 +180,17 @@ namespace Priveren.Web.Mail
             List<MimeMessage> messages = ReadMessages();
             total = messages.Count;
             unread = messages.Count(m => !IsRead(m));
+        }
+
+        /// <summary>
+        /// Adds a message, read or unread, at the end of the folder; a folder file that isn't there yet is created.
+        /// </summary>
+        internal void Append(MimeMessage message, bool read)
+        {
+            SetStatus(message, read);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            string marker = "From " + message.From.Mailboxes.First().Address + " " + DateTime.UtcNow.ToString("ddd MMM dd HH:mm:ss yyyy", CultureInfo.InvariantCulture);
+            Write(new List<string> { marker }, new List<MimeMessage> { message }, FileMode.Append);
         }
 
         /// <summary>

@@ -1,4 +1,4 @@
-// The message list's script: selecting rows, the advanced search form, the message actions that the
+// The message list's script: selecting rows, the advanced search form, opening the compose page, the message actions that the
 // page's CallActionPage posts to MsgListAction.aspx and their callbacks, the row menu, the Delete key
 // and the auto refresh. The texts come from the page's script variables (sSelectBeforeDelete, ...).
 var bKeyPressDisabled = false;
@@ -53,6 +53,24 @@ function ActOnSelected(sAction, sSelectFirst, sQuestion) {
 function MoveMsgClick() { return ActOnSelected('moveselected', sSelectBeforeMove); }
 function CopyMsgClick() { return ActOnSelected('copyselected', sSelectBeforeCopy); }
 function DeleteClick() { return ActOnSelected('deleteselected', sSelectBeforeDelete, sConfirmBeforeDelete == 'true' && sDeleteConfirmation); }
+
+// Opens the compose page, for an action on the first selected message where there is one; in Drafts, Compose edits the selected draft.
+function OpenCompose(sAction, sSelectFirst) {
+  var ids = SelectedIds();
+  if (sAction && !ids) {
+    alert(sSelectFirst);
+    return false;
+  }
+  var url = 'Compose.aspx' + (sAction ? '?action=' + sAction + '&seqnum=' + ids.split(',')[0] : '');
+  if (bComposeInNewWindow) window.open(url);
+  else location.href = url;
+  return false;
+}
+
+function ComposeClick() { return sCurrentFolder.toLowerCase() == 'drafts' ? OpenCompose('draft', sDraftSelectBeforeEdit) : OpenCompose(''); }
+function ReplyClick() { return OpenCompose('reply', sMustSelectBeforeReply); }
+function ReplyAllClick() { return OpenCompose('replyall', sMustSelectBeforeReplyAll); }
+function ForwardClick() { return OpenCompose('forward', sMustSelectBeforeForward); }
 
 function EmptyFolder() {
   if (confirm(sMsgWarnDeleteAllPerm)) CallActionPage('deleteall', '', sCurrentFolder);
