@@ -15,7 +15,7 @@ public class ComposeTests(SiteFixture site)
     {
         var browser = Compose("");
 
-        Send(browser, "Lisa <lisa@example.com>, bob@example.com", "Tea at five", "Grüße, Dora");
+        Send(browser, "Lisa <lisa@example.com>, bob@example.com", "Tea at five", "Grüße, Dora\nFrom now on at five.");
 
         Assert.Equal("/MsgList.aspx", browser.Url);
         Assert.Contains("Tea at five", Subjects("Sent"));
@@ -24,7 +24,7 @@ public class ComposeTests(SiteFixture site)
         var row = Regex.Match(lisa.Html, "data-key=\"(\\d+)\"><td style=\"display:none\">\\d+</td><td>&#9679;</td><td></td><td style=\"display:none\">Lisa, bob@example.com</td><td>dora@example.com</td><td>Tea at five</td>");
         Assert.True(row.Success);
         lisa.Get("Preview.aspx?seqnum=" + row.Groups[1].Value);
-        Assert.Contains("Grüße, Dora", WebUtility.HtmlDecode(lisa.Html));
+        Assert.Contains("Grüße, Dora<br>From now on at five.", WebUtility.HtmlDecode(lisa.Html));
     }
 
     [Fact]

@@ -188,6 +188,11 @@ namespace Priveren.Web.Mail
         internal void Append(MimeMessage message, bool read)
         {
             SetStatus(message, read);
+            // a text line that begins with "From " would start a new message in the mbox
+            foreach (TextPart part in message.BodyParts.OfType<TextPart>().Where(p => Regex.IsMatch(p.Text, "^From ", RegexOptions.Multiline)))
+            {
+                part.ContentTransferEncoding = ContentEncoding.Base64;
+            }
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             string marker = "From " + message.From.Mailboxes.First().Address + " " + DateTime.UtcNow.ToString("ddd MMM dd HH:mm:ss yyyy", CultureInfo.InvariantCulture);
             Write(new List<string> { marker }, new List<MimeMessage> { message }, FileMode.Append);
