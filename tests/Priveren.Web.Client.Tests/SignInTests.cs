@@ -33,6 +33,21 @@ public class SignInTests(SiteFixture site)
     }
 
     [Fact]
+    public void SigningInAsAnotherUserShowsHisListAndName()
+    {
+        var browser = site.SignedIn("ann", "ann-pw");
+        browser.Get("MsgList.aspx");
+
+        browser.SignIn("carl", "carl-pw");
+
+        browser.Get("MsgList.aspx");
+        Assert.Contains("<td>Eve Adams</td><td>Hi</td>", browser.Html);
+        Assert.DoesNotContain("Quarterly report", browser.Html);
+        browser.Get("Toolbar1.aspx");
+        Assert.Contains("<span class=\"LoggedInUser\">carl</span>", browser.Html);
+    }
+
+    [Fact]
     public void SignOutEndsTheSession()
     {
         var browser = site.SignedIn("ann", "ann-pw");

@@ -45,6 +45,7 @@ namespace Priveren.Web.Client
                 random.GetBytes(token);
             }
 
+            Session.Clear();
             Session["User"] = user;
             Session["contactSource"] = contactSource;
             Session["SecToken"] = BitConverter.ToString(token).Replace("-", string.Empty);
