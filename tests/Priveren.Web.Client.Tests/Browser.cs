@@ -8,9 +8,14 @@ namespace Priveren.Web.Client.Tests;
 /// <summary>
 /// A user's browser: keeps the session cookie, follows redirects and posts Web Forms back with their hidden fields.
 /// </summary>
-public sealed class Browser(Uri baseAddress)
+public sealed class Browser(Uri baseAddress, CookieContainer cookies)
 {
-    private readonly HttpClient http = new(new HttpClientHandler { CookieContainer = new CookieContainer() }) { BaseAddress = baseAddress };
+    public Browser(Uri baseAddress) : this(baseAddress, new CookieContainer()) { }
+
+    private readonly HttpClient http = new(new HttpClientHandler { CookieContainer = cookies }) { BaseAddress = baseAddress };
+
+    /// <summary>The cookies that the browser sends.</summary>
+    public CookieContainer Cookies { get; } = cookies;
 
     /// <summary>The address of the last page, after redirects.</summary>
     public string Url { get; private set; }

@@ -75,14 +75,16 @@ public class ContactGroupTests(SiteFixture site)
     }
 
     [Fact]
-    public void MalformedXmlSavesNothing()
+    public void GroupSavedIntoASharedFolderShowsWhyAndSavesNothing()
     {
-        var browser = Page("ContactGroup.aspx");
+        var browser = Page("Contacts.aspx?cf=3");
+        browser.Get("ContactGroup.aspx");
         string before = File.ReadAllText(ContactsFile);
 
-        browser.PostBack(new() { ["__EVENTTARGET"] = "lnkSave", ["txtGroupName"] = "Broken", ["lstFolder"] = "1", ["XMLContacts"] = "<groups><group name=\"Broken\">" });
+        Save(browser, "0", "Sales team", Member("Stone, Bob", "bob@example.com", 1, "C"));
 
-        Assert.Equal("/Contacts.aspx", browser.Url);
+        Assert.Equal("/ContactGroup.aspx", browser.Url);
+        Assert.Contains("This contact folder can't take new contacts.", browser.Html);
         Assert.Equal(before, File.ReadAllText(ContactsFile));
     }
 

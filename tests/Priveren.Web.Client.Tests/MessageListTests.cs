@@ -11,10 +11,14 @@ public class MessageListTests(SiteFixture site)
     {
         TestStore.WriteInbox(site.Store);
         var browser = site.SignedIn("ann", "ann-pw");
+        browser.Cookies.Add(site.BaseAddress, new System.Net.Cookie("ann_SubjectWidthPct", "40"));
+        browser.Cookies.Add(site.BaseAddress, new System.Net.Cookie("ann_SizeWidthPct", "wide"));
 
         browser.Get("MsgList.aspx");
 
         Assert.Equal([1, 2, 3, 4], browser.Rows("grdMsgList"));
+        Assert.Contains("sSubjectWidthPct = 40;", browser.Html);
+        Assert.Contains("sSizeWidthPct = 0;", browser.Html);
         Assert.Equal(["", "\u00a0", "\u00a0", "To", "From", "Subject", "Received", "Size"], Headings(browser));
         Assert.Contains("<th style=\"display:none\"><a href=\"javascript:CartGrid(&#39;grdMsgList&#39;,&#39;grdMsgList&#39;,false,&#39;sort:To ASC&#39;)\">To", browser.Html);
         Assert.Contains("<td style=\"display:none\">1</td><td>&#9679;</td><td></td><td style=\"display:none\">Ann Lee</td><td>Bob Stone</td><td>Quarterly report</td>", browser.Html);

@@ -66,6 +66,24 @@ public class PreviewTests(SiteFixture site)
     }
 
     [Fact]
+    public void AttachmentInAFolderNamedWithAnAmpersandIsShownEncodedAndDownloads()
+    {
+        TestStore.Write(site.Store, "tom&co/R&-D.mbx", TestStore.Message("Bob Stone <bob@example.com>", "Minutes", "", "Content-Type: multipart/mixed; boundary=\"b1\"\n\n--b1\n"
+            + "Content-Type: text/plain; name=\"Q&A.txt\"\nContent-Disposition: attachment; filename=\"Q&A.txt\"\n\nAnswers\n--b1--\n"));
+        var browser = site.SignedIn("tom&co", "tom-pw");
+        browser.Get("MsgList.aspx?folder=" + Uri.EscapeDataString("R&-D"));
+        Assert.Contains("id=\"lblHeader\" class=\"Header\">R&amp;D</span>", browser.Html);
+        Assert.Contains(">Empty R&amp;D</a>", browser.Html);
+
+        browser.Get("Preview.aspx?seqnum=1");
+        Assert.Contains("MailboxName=R%26-D&SequenceNumber=1&FileName=Q%26A.txt", browser.Html);
+        Assert.Contains(">Q&amp;A.txt</a>", browser.Html);
+
+        browser.Get(System.Net.WebUtility.HtmlDecode(Regex.Match(browser.Html, "href=\"(DownLoad.aspx[^\"]*)").Groups[1].Value));
+        Assert.Equal("Answers", System.Text.Encoding.UTF8.GetString(browser.Body).Trim());
+    }
+
+    [Fact]
     public void DownloadOfAPartThatIsNotThereIsNotFound()
     {
         var browser = Inbox("ann", "ann-pw");
@@ -153,6 +171,21 @@ public class PreviewTests(SiteFixture site)
         {
             File.WriteAllText(file, contacts);
         }
+    }
+
+    [Fact]
+    public void AddingTheSenderOfAMessageThatIsGoneShowsThereIsNothingToPreview()
+    {
+        TestStore.Write(site.Store, "tom&co/contacts.xml", "<contacts><folder id=\"1\" name=\"Contacts\" writeable=\"true\" /></contacts>");
+        TestStore.Write(site.Store, "tom&co/INBOX.mbx", TestStore.Message("Eve Adams <eve@example.com>", "Hi", "Text"));
+        var browser = Inbox("tom&co", "tom-pw");
+        browser.Get("Preview.aspx?seqnum=1");
+        TestStore.Write(site.Store, "tom&co/INBOX.mbx", "");
+
+        browser.PostBack(new() { ["__EVENTTARGET"] = "ucPreviewMsg$lnkAddContact" });
+
+        Assert.Equal("There is nothing to preview.", browser.Text("ucPreviewMsg_lblNothingToPreview"));
+        Assert.DoesNotContain("<contact ", File.ReadAllText(Path.Combine(site.Store, "tom&co", "contacts.xml")));
     }
 
     private Browser Inbox(string user, string password)

@@ -37,15 +37,19 @@ public class SignInTests(SiteFixture site)
     {
         var browser = site.SignedIn("ann", "ann-pw");
         browser.Get("MsgList.aspx");
+        string annSession = SessionId(browser);
 
         browser.SignIn("carl", "carl-pw");
 
+        Assert.NotEqual(annSession, SessionId(browser));
         browser.Get("MsgList.aspx");
         Assert.Contains("<td>Eve Adams</td><td>Hi</td>", browser.Html);
         Assert.DoesNotContain("Quarterly report", browser.Html);
         browser.Get("Toolbar1.aspx");
         Assert.Contains("<span class=\"LoggedInUser\">carl</span>", browser.Html);
     }
+
+    private string SessionId(Browser browser) => browser.Cookies.GetCookies(site.BaseAddress)["ASP.NET_SessionId"].Value;
 
     [Fact]
     public void SignOutEndsTheSession()

@@ -50,7 +50,7 @@ namespace Priveren.Web.Mail
             StoreMailFolder.Open(userFolder, "Sent").Append(message, true);
             string root = Path.GetDirectoryName(userFolder);
             string domain = "@" + AppSettings.GetSetting("MailDomain");
-            List<string> recipients = message.To.Mailboxes.Concat(message.Cc.Mailboxes).Select(m => m.Address).ToList();
+            List<string> recipients = message.To.Mailboxes.Concat(message.Cc.Mailboxes).Concat(message.Bcc.Mailboxes).Select(m => m.Address).ToList();
             foreach (string line in File.ReadAllLines(Path.Combine(root, "users.txt")))
             {
                 string user = line.Split(':')[0];
@@ -89,6 +89,9 @@ namespace Priveren.Web.Mail
     public class StoreMailFolder : IMailFolder
     {
         private static readonly Regex SearchKey = new Regex(@"(\w+)\s+""((?:[^""\\]|\\.)*)""");
+
+        /// <summary>Held while a folder file is read and written again, or added to.</summary>
+        private static readonly object FileLock = new object();
         private readonly string userFolder;
         private readonly string path;
 
@@ -134,19 +137,22 @@ namespace Priveren.Web.Mail
 
         public IMessage GetMessage(uint sequenceNumber)
         {
-            List<string> markers = new List<string>();
-            List<MimeMessage> messages = ReadMessages(markers);
-            if (sequenceNumber < 1 || sequenceNumber > messages.Count)
+            lock (FileLock)
             {
-                return null;
+                List<string> markers = new List<string>();
+                List<MimeMessage> messages = ReadMessages(markers);
+                if (sequenceNumber < 1 || sequenceNumber > messages.Count)
+                {
+                    return null;
+                }
+                MimeMessage message = messages[(int)sequenceNumber - 1];
+                if (!IsRead(message))
+                {
+                    SetStatus(message, true);
+                    Write(markers, messages, FileMode.Create);
+                }
+                return new StoreMessage(message);
             }
-            MimeMessage message = messages[(int)sequenceNumber - 1];
-            if (!IsRead(message))
-            {
-                SetStatus(message, true);
-                Write(markers, messages, FileMode.Create);
-            }
-            return new StoreMessage(message);
         }
 
         public void CopyMessages(uint[] sequenceNumbers, IMailFolder destination)
@@ -195,7 +201,10 @@ namespace Priveren.Web.Mail
             }
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             string marker = "From " + message.From.Mailboxes.First().Address + " " + DateTime.UtcNow.ToString("ddd MMM dd HH:mm:ss yyyy", CultureInfo.InvariantCulture);
-            Write(new List<string> { marker }, new List<MimeMessage> { message }, FileMode.Append);
+            lock (FileLock)
+            {
+                Write(new List<string> { marker }, new List<MimeMessage> { message }, FileMode.Append);
+            }
         }
 
         /// <summary>
@@ -323,10 +332,13 @@ namespace Priveren.Web.Mail
         /// </summary>
         private void WriteMessages(Func<uint, MimeMessage, bool> keep, StoreMailFolder target, FileMode mode)
         {
-            List<string> markers = new List<string>();
-            List<MimeMessage> messages = ReadMessages(markers);
-            List<int> kept = Enumerable.Range(0, messages.Count).Where(i => keep((uint)i + 1, messages[i])).ToList();
-            target.Write(kept.Select(i => markers[i]).ToList(), kept.Select(i => messages[i]).ToList(), mode);
+            lock (FileLock)
+            {
+                List<string> markers = new List<string>();
+                List<MimeMessage> messages = ReadMessages(markers);
+                List<int> kept = Enumerable.Range(0, messages.Count).Where(i => keep((uint)i + 1, messages[i])).ToList();
+                target.Write(kept.Select(i => markers[i]).ToList(), kept.Select(i => messages[i]).ToList(), mode);
+            }
         }
 
         /// <summary>

@@ -22,7 +22,7 @@ namespace Priveren.Web.Resources
         /// </summary>
         public static string GetSpecialFolderName(string folderName)
         {
-            switch (folderName.ToLower())
+            switch (folderName.ToLowerInvariant())
             {
                 case "inbox":
                     return GetString("FolderInbox");

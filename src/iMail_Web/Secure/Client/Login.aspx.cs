@@ -4,6 +4,7 @@ namespace Priveren.Web.Client
     using System.Collections;
     using System.IO;
     using System.Security.Cryptography;
+    using System.Web;
     using System.Web.UI;
     using System.Web.UI.WebControls;
     using IMailAPI_NET;
@@ -24,6 +25,12 @@ namespace Priveren.Web.Client
 
         protected void Page_Load(object sender, EventArgs e)
         {
+            if (!IsPostBack)
+            {
+                // the sign-in gets a session id of its own: a session begun before it ends here with its cookie
+                Session.Abandon();
+                Response.Cookies.Add(new HttpCookie("ASP.NET_SessionId", string.Empty) { Expires = DateTime.Now.AddYears(-1) });
+            }
             btnLogin.Text = ResourceText.GetString("LoginButton");
             BrandSettings.BrandPage(this);
         }

@@ -244,6 +244,11 @@ namespace Priveren.Web.Client
 					message = folder.GetMessage(this.m_nSequenceNumber);
 				}
 			}
+			if (message == null)
+			{
+				this.ShowNoPreview();
+				return;
+			}
 			IAddress senderAdr= message.From;
 			IContactSource contactSrc = (IContactSource) Session["contactSource"];
 
@@ -378,7 +383,7 @@ namespace Priveren.Web.Client
 
 			sbJSCode.Append("<script language=\"javascript\">");
 			sbJSCode.Append(Environment.NewLine);
-			sbJSCode.AppendFormat("document.getElementById(\"{0}\").style.display = \"{1}\";",sTagName,sStatus );
+			sbJSCode.AppendFormat("document.getElementById(\"{0}\").style.display = \"{1}\";",sTagName,Utility.HandleJavascriptReservedChars(sStatus) );
 			sbJSCode.Append(Environment.NewLine);
 			sbJSCode.Append(@"</script>");
 			sbJSCode.Append(Environment.NewLine);
@@ -610,9 +615,9 @@ namespace Priveren.Web.Client
 				}
 
 				return "<a href=\"DownLoad.aspx?" 
-					+ "MailboxName=" + this.m_sMailboxName + "&SequenceNumber=" + this.m_nSequenceNumber 
+					+ "MailboxName=" + Server.UrlEncode(this.m_sMailboxName) + "&SequenceNumber=" + this.m_nSequenceNumber 
 					+ "&FileName=" + Server.UrlEncode(attachmentFilename) + "&PartReference=" + attachment.PartReference 
-					+ "&Encoding="+ attachment.Encoding + "\">" +"<IMG SRC="+sImageUrl + " BORDER=0 align=\"absmiddle\">"+ attachmentFilename + "</a>";
+					+ "&Encoding="+ attachment.Encoding + "\">" +"<IMG SRC="+sImageUrl + " BORDER=0 align=\"absmiddle\">"+ Server.HtmlEncode(attachmentFilename) + "</a>";
 			}
 			return string.Empty;
 		}

@@ -316,7 +316,7 @@ namespace Priveren.Web.Client {
                             emptyFolderLinkText = emptyFolderLinkText.Replace("xxtokenxx", "{0}");
                             if (endIndex == 0) {
                                     var folderName = split[endIndex];
-                                    if (string.Compare(folderName, "inbox", true) == 0 || string.Compare(folderName, "sent", true) == 0 || string.Compare(folderName, "drafts", true) == 0 || string.Compare(folderName, "deleted", true) == 0) {
+                                    if (string.Compare(folderName, "inbox", StringComparison.OrdinalIgnoreCase) == 0 || string.Compare(folderName, "sent", StringComparison.OrdinalIgnoreCase) == 0 || string.Compare(folderName, "drafts", StringComparison.OrdinalIgnoreCase) == 0 || string.Compare(folderName, "deleted", StringComparison.OrdinalIgnoreCase) == 0) {
                                             folderName = ResourceText.GetSpecialFolderName(folderName);
                                     }
                                     else {
@@ -336,7 +336,7 @@ namespace Priveren.Web.Client {
                                     emptyFolderLinkText = string.Format(emptyFolderLinkText, folderName);
                             }
                     }
-                    this.lnkEmptyFolder.Text = emptyFolderLinkText;
+                    this.lnkEmptyFolder.Text = this.Server.HtmlEncode(emptyFolderLinkText);
 
                     emptyFolderLinkText = ResourceText.GetString("EmptyFolderLinkTT");
 
@@ -345,7 +345,7 @@ namespace Priveren.Web.Client {
                             emptyFolderLinkText = emptyFolderLinkText.Replace("xxtokenxx", "{0}");
                             if (endIndex == 0) {
                                     var folderName = split[endIndex];
-                                    if (string.Compare(folderName, "inbox", true) == 0 || string.Compare(folderName, "sent", true) == 0 || string.Compare(folderName, "drafts", true) == 0 || string.Compare(folderName, "deleted", true) == 0) {
+                                    if (string.Compare(folderName, "inbox", StringComparison.OrdinalIgnoreCase) == 0 || string.Compare(folderName, "sent", StringComparison.OrdinalIgnoreCase) == 0 || string.Compare(folderName, "drafts", StringComparison.OrdinalIgnoreCase) == 0 || string.Compare(folderName, "deleted", StringComparison.OrdinalIgnoreCase) == 0) {
                                             folderName = ResourceText.GetSpecialFolderName(folderName);
                                     }
                                     else {
@@ -386,6 +386,7 @@ namespace Priveren.Web.Client {
                         this.lblHeader.Text = sFolder;
                 }
             }
+            this.lblHeader.Text = this.Server.HtmlEncode(this.lblHeader.Text);
         }
 
         /// <summary>
@@ -930,28 +931,28 @@ namespace Priveren.Web.Client {
                             sScript.Append("<!--");
                             sScript.Append(Environment.NewLine);
 
-                            if (this.Request.Cookies[sUserName + "_ToFromWidthPct"] != null) {
+                            if (this.Request.Cookies[sUserName + "_ToFromWidthPct"] != null && Utility.IsNumeric(this.Request.Cookies[sUserName + "_ToFromWidthPct"].Value)) {
                                     sScript.AppendFormat("sToFromWidthPct = {0};", this.Request.Cookies[sUserName + "_ToFromWidthPct"].Value);
                             } else {
                                     sScript.Append("sToFromWidthPct = 0;");
                             }
 
                             sScript.Append(Environment.NewLine);
-                            if (this.Request.Cookies[sUserName + "_SubjectWidthPct"] != null) {
+                            if (this.Request.Cookies[sUserName + "_SubjectWidthPct"] != null && Utility.IsNumeric(this.Request.Cookies[sUserName + "_SubjectWidthPct"].Value)) {
                                     sScript.AppendFormat("sSubjectWidthPct = {0};", this.Request.Cookies[sUserName + "_SubjectWidthPct"].Value);
                             } else {
                                     sScript.Append("sSubjectWidthPct = 0;");
                             }
 
                             sScript.Append(Environment.NewLine);
-                            if (this.Request.Cookies[sUserName + "_ReceivedWidthPct"] != null) {
+                            if (this.Request.Cookies[sUserName + "_ReceivedWidthPct"] != null && Utility.IsNumeric(this.Request.Cookies[sUserName + "_ReceivedWidthPct"].Value)) {
                                     sScript.AppendFormat("sReceivedWidthPct = {0};", this.Request.Cookies[sUserName + "_ReceivedWidthPct"].Value);
                             } else {
                                     sScript.Append("sReceivedWidthPct = 0;");
                             }
 
                             sScript.Append(Environment.NewLine);
-                            if (this.Request.Cookies[sUserName + "_SizeWidthPct"] != null) {
+                            if (this.Request.Cookies[sUserName + "_SizeWidthPct"] != null && Utility.IsNumeric(this.Request.Cookies[sUserName + "_SizeWidthPct"].Value)) {
                                     sScript.AppendFormat("sSizeWidthPct = {0};", this.Request.Cookies[sUserName + "_SizeWidthPct"].Value);
                             } else {
                                     sScript.Append("sSizeWidthPct = 0;");
@@ -1172,6 +1173,9 @@ namespace Priveren.Web.Client {
 
         protected void grdMsgList_NeedDataSource(object sender, EventArgs e) {
             var dataSet = this.GetMessageDataSet();
+            if (dataSet == null) {
+                return;
+            }
             dataSet.Tables[0].DefaultView.Sort = "";
 
             this.grdMsgList.DataSource = dataSet;

@@ -53,6 +53,10 @@ namespace Priveren.Web.Client
         /// </param>
         protected void Page_Load(object sender, System.EventArgs e)
 		{
+            if (Session["contactSource"] == null)
+            {
+                Response.Redirect("Login.aspx");
+            }
             lnkSave.Text = ResourceText.GetString("SaveAndClose");
             lnkSave.ToolTip = ResourceText.GetString("SaveTheNewContact");
             lnkCancel.Text = ResourceText.GetString("lnkCancel");
@@ -477,6 +481,7 @@ namespace Priveren.Web.Client
 			catch(Exception ex)
 			{
 				Response.Write(ex);
+				return;
 			}
 
             Response.Redirect("Contacts.aspx?cf=" + Session["folderId"]);
