@@ -80,7 +80,7 @@ public class PreviewTests(SiteFixture site)
         Assert.Contains(">Q&amp;A.txt</a>", browser.Html);
 
         browser.Get(System.Net.WebUtility.HtmlDecode(Regex.Match(browser.Html, "href=\"(DownLoad.aspx[^\"]*)").Groups[1].Value));
-        Assert.Equal("Answers", System.Text.Encoding.UTF8.GetString(browser.Body).Trim());
+        Assert.Equal("Answers", browser.Html.Trim());
     }
 
     [Fact]
