@@ -6,7 +6,6 @@ namespace Priveren.Web.Client {
     using System.Globalization;
     using System.Text;
     using System.Web;
-    using System.Web.Profile;
     using System.Web.SessionState;
     using System.Web.UI;
     using System.Web.UI.WebControls;
@@ -1194,18 +1193,5 @@ namespace Priveren.Web.Client {
             }
             this.grdMsgList.Sort = e.SortExpression;
         }
-
-        #region Codegen
-
-        /// <summary>
-        /// Gets the Profile. Is a stronly typed accesor of the profile object for the current user.
-        /// </summary>
-        protected DefaultProfile Profile => (DefaultProfile)this.Context.Profile;
-
-        /// <summary>
-        /// Gets the ApplicationInstance.
-        /// </summary>
-        protected ASP.global_asax ApplicationInstance => (ASP.global_asax)this.Context.ApplicationInstance;
-        #endregion
     }
 }

@@ -14,10 +14,8 @@ namespace Priveren.Web.Client
 	using Priveren.Web.Resources;
 	using Priveren.Web.Mail;
 
-	using ASP;
 	using CuteEditor;
 	using Priveren.Web.Client;
-	using System.Web.Profile;
 
 	[LocalizeAttribute(Mode = Priveren.Web.Resources.LocalizeAttribute.LocalizeMode.Named,
 		ResourceBaseName = "Priveren.Web.Resources.Strings")]
@@ -67,21 +65,6 @@ namespace Priveren.Web.Client
 		protected System.Web.UI.WebControls.Panel pnlMessage;
 		protected System.Web.UI.WebControls.Label lblNothingToPreview;
 		protected System.Web.UI.WebControls.Panel pnlNothingToPreview;
-
-		protected DefaultProfile Profile
-		{
-			get
-			{
-				return (DefaultProfile)this.Context.Profile;
-			}
-		}
-		protected global_asax ApplicationInstance
-		{
-			get
-			{
-				return (global_asax) Context.ApplicationInstance;
-			}
-		}
 
 		private void ClearAllFields()
 		{

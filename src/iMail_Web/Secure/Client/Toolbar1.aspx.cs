@@ -107,22 +107,5 @@ namespace Priveren.Web.Client
 
 		}
         #endregion
-
-
-        protected System.Web.Profile.DefaultProfile Profile
-        {
-            get
-            {
-                return (System.Web.Profile.DefaultProfile)this.Context.Profile;
-            }
-        }
-
-        protected ASP.global_asax ApplicationInstance
-        {
-            get
-            {
-                return (ASP.global_asax)this.Context.ApplicationInstance;
-            }
-        }
     }
 }
