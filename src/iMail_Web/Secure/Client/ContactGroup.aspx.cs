@@ -104,7 +104,7 @@ namespace Priveren.Web.Client
 
                 IContactSource contactSource = (IContactSource)Session["contactSource"];
                 IContact contact =  contactSource.getContact(Convert.ToInt32(lGroupID), System.Convert.ToInt32(Session["folderId"]));
-			    txtGroupName.Text = contact.DisplayName.ToString();
+			    txtGroupName.Text = contact.DisplayName;
 			}
 			
 			LoadContactsGrid(lLastFolderViewed, lGroupID);
@@ -226,15 +226,13 @@ namespace Priveren.Web.Client
             cl.ContactSource = (IContactSource)Session["contactSource"];
 
 			//build datasets and bind
-			ArrayList contacts = new ArrayList();
 			//get the contacts for the specified contact folder
-			contacts = cl.GetContacts(lFolderID, lGroupID, lMax);
-			ContactInfo ci = new ContactInfo();
+			ArrayList contacts = cl.GetContacts(lFolderID, lGroupID, lMax);
 
 			for( int i=0; i < contacts.Count; i++ )
 			{
 				DataRow _newRow = null;
-				ci = (ContactInfo)contacts[i]; 
+				ContactInfo ci = (ContactInfo)contacts[i];
 
 				//if the group id is specified, we need to make sure that each contact item here is not already in the current contact group.  If the contact
 				//already exists in the contact group, we will put it in the contact group that exists on the client and not this one.
@@ -343,14 +341,8 @@ namespace Priveren.Web.Client
 
 					//For each <group> node, load the existing group by its id or create a new one, then add each
 					//posted contact as a recipient and save the group.
-					XmlNodeList list = null;
-					XmlNode node = null;
-					
-					list = doc.GetElementsByTagName("group");
-
-					foreach( XmlNode xitem in list )
+					foreach( XmlNode node in doc.GetElementsByTagName("group") )
 					{
-                        node = (XmlNode)xitem;
                         int folderID = Convert.ToInt32(Session["folderId"]);
 						long lGroupID = 0;
 						if(node.Attributes.GetNamedItem("id") != null)

@@ -112,17 +112,17 @@ namespace Priveren.Web.Client {
                     // Reset Search in Progress indicator.
                     this.Session["SearchInProgress"] = null;
 
-                    var msgListDataTable = this.GetMessageDataSet();
-                    if (msgListDataTable == null) {
+                    var msgListDataSet = this.GetMessageDataSet();
+                    if (msgListDataSet == null) {
                             return;
                     }
                     if (!this.Page.IsPostBack) {
-                            msgListDataTable.Tables[0].DefaultView.Sort = "";
+                            msgListDataSet.Tables[0].DefaultView.Sort = "";
                     }
 
-                    var itemCount = msgListDataTable.Tables[0].Rows.Count;
+                    var itemCount = msgListDataSet.Tables[0].Rows.Count;
                     this.hdnTotalCount.Value = itemCount.ToString();
-                    this.hdnUnreadCount.Value = msgListDataTable.Tables[0].Select("Unread <> ''").Length.ToString();
+                    this.hdnUnreadCount.Value = msgListDataSet.Tables[0].Select("Unread <> ''").Length.ToString();
                     string clientScript;
 
                     if (itemCount == 0) {
@@ -140,7 +140,7 @@ namespace Priveren.Web.Client {
                             grdMsgList.SliderPopupClientTemplateId = "SliderTemplate_Client";
                     }
 
-                    string browserName = this.Request.Browser.Browser.ToString();
+                    string browserName = this.Request.Browser.Browser;
                     browserName = browserName.ToUpper(new CultureInfo("en-US", false));
 
                     if (browserName == "SAFARI" || browserName == "APPLEWEBKIT") {
@@ -167,7 +167,7 @@ namespace Priveren.Web.Client {
                     grdMsgList.Levels[0].Columns[6].HeadingText = ResourceText.GetString("MsgListReceived");
                     grdMsgList.Levels[0].Columns[7].HeadingText = ResourceText.GetString("MsgListSize");
 
-                    grdMsgList.DataSource = msgListDataTable;
+                    grdMsgList.DataSource = msgListDataSet;
                     grdMsgList.DataBind();
 
                     // disable buttons if count == 0
@@ -234,9 +234,7 @@ namespace Priveren.Web.Client {
 
                 var IMailUserFolderPath = _user.Name + "/" + this.Session["folder"];
 
-                var msgListDataTable = currentFolder.GetMessagesAsDataSet(IMailUserFolderPath);
-
-                return msgListDataTable;
+                return currentFolder.GetMessagesAsDataSet(IMailUserFolderPath);
             }
             catch {
                 return null;
@@ -318,9 +316,6 @@ namespace Priveren.Web.Client {
                                     if (string.Compare(folderName, "inbox", StringComparison.OrdinalIgnoreCase) == 0 || string.Compare(folderName, "sent", StringComparison.OrdinalIgnoreCase) == 0 || string.Compare(folderName, "drafts", StringComparison.OrdinalIgnoreCase) == 0 || string.Compare(folderName, "deleted", StringComparison.OrdinalIgnoreCase) == 0) {
                                             folderName = ResourceText.GetSpecialFolderName(folderName);
                                     }
-                                    else {
-                                            folderName = folderName;
-                                    }
 
                                     if (folderName.Length > 30) {
                                             folderName = folderName.Substring(0, 30) + "...";
@@ -346,9 +341,6 @@ namespace Priveren.Web.Client {
                                     var folderName = split[endIndex];
                                     if (string.Compare(folderName, "inbox", StringComparison.OrdinalIgnoreCase) == 0 || string.Compare(folderName, "sent", StringComparison.OrdinalIgnoreCase) == 0 || string.Compare(folderName, "drafts", StringComparison.OrdinalIgnoreCase) == 0 || string.Compare(folderName, "deleted", StringComparison.OrdinalIgnoreCase) == 0) {
                                             folderName = ResourceText.GetSpecialFolderName(folderName);
-                                    }
-                                    else {
-                                            folderName = folderName;
                                     }
                                     emptyFolderLinkText = string.Format(emptyFolderLinkText, folderName);
                             }
@@ -852,9 +844,7 @@ namespace Priveren.Web.Client {
         /// </summary>
         /// <param name="sUserName">Name of the user.</param>
         private void RegisterJavascriptForThisPage(string sUserName) {
-                    var js = string.Empty;
-
-                    js = this.ClientSideResourceStrings();
+                    var js = this.ClientSideResourceStrings();
                     this.Page.RegisterStartupScript("ClientSideResourceStringsScript", js);
 
                     js = this.ClientSideCallActionPage();
@@ -900,8 +890,8 @@ namespace Priveren.Web.Client {
                                     this.Page.RegisterStartupScript("SearchHeader1", js);
                                     js = Utility.SetStyle("divSearchHeader", "style.background", "#ffffff");
                                     this.Page.RegisterStartupScript("SearchHeader2", js);
-                                    if (!this.Request.Browser.Browser.Equals((string)null)) {
-                                            var sBrowser = this.Request.Browser.Browser.ToString();
+                                    if (!this.Request.Browser.Browser.Equals(null)) {
+                                            var sBrowser = this.Request.Browser.Browser;
                                             sBrowser = sBrowser.ToUpper(new CultureInfo("en-US", false));
                                             if (string.Compare(sBrowser, "IE", true) == 0) {
                                                     js = Utility.SetStyle("divSearchHeader", "style.height", "24px");
@@ -1153,16 +1143,16 @@ namespace Priveren.Web.Client {
 
             // Required for correct SearchResultsSelection if session times out.
             this.Session["SearchInProgress"] = "yes";
-            var msgListDataTable = currentFolder.GetSearchedMessagesAsDataSet(_user, searchFolder, charset, searchCriteria, searchResultsFileName, bHasAttachment);
+            var msgListDataSet = currentFolder.GetSearchedMessagesAsDataSet(_user, searchFolder, charset, searchCriteria, searchResultsFileName, bHasAttachment);
 
-            var itemCount = msgListDataTable.Tables[0].Rows.Count;
+            var itemCount = msgListDataSet.Tables[0].Rows.Count;
             if (itemCount == 0) {
                 var clientScript = "<script type=\"text/javascript\">document.getElementById('grdMsgList_footer').style.visibility = 'hidden';</script>";
                 this.Page.RegisterStartupScript("ClientSideHidePagingScript", clientScript);
             }
 
             this.ucSearch.ResultsLabel = ResourceText.GetString("TotalResultsFound") + ' ' + itemCount;
-            this.grdMsgList.DataSource = msgListDataTable;
+            this.grdMsgList.DataSource = msgListDataSet;
             this.grdMsgList.DataBind();
         }
 

@@ -15,7 +15,6 @@ namespace Priveren.Web.Client
 	using Priveren.Web.Mail;
 
 	using CuteEditor;
-	using Priveren.Web.Client;
 
 	[LocalizeAttribute(Mode = Priveren.Web.Resources.LocalizeAttribute.LocalizeMode.Named,
 		ResourceBaseName = "Priveren.Web.Resources.Strings")]
@@ -104,7 +103,6 @@ namespace Priveren.Web.Client
 				{
 
 					dvTempMsgListView[0].BeginEdit();
-					dvTempMsgListView[0][1].ToString();
 					dvTempMsgListView[0][1] = "";
 					dvTempMsgListView[0].EndEdit();
 				}
@@ -239,7 +237,7 @@ namespace Priveren.Web.Client
 			{
 				NimHelper.AddRecipientToContact(ref contactSrc, senderAdr, Convert.ToInt32(this.drpContactFolders.SelectedValue));
 
-				this.lblContactMessage.Text = (ResourceText.GetString("lblSuccess"));
+				this.lblContactMessage.Text = ResourceText.GetString("lblSuccess");
 				this.lblContactMessage.CssClass = "ContactAddSuccessMsg";
 			}
 			catch(Exception exp)
@@ -303,9 +301,9 @@ namespace Priveren.Web.Client
 		{
 			this.pnlMessage.Visible = false;
 			this.pnlNothingToPreview.Visible = true;
-			if (!Request.Browser.Browser.Equals((string) null)) 
+			if (!Request.Browser.Browser.Equals(null)) 
 			{
-				String sBrowserIdentity = Request.Browser.Browser.ToString();
+				String sBrowserIdentity = Request.Browser.Browser;
 				sBrowserIdentity = sBrowserIdentity.ToUpper(new System.Globalization.CultureInfo("en-US", false));
 				if (sBrowserIdentity != "IE") 
 				{
@@ -318,9 +316,9 @@ namespace Priveren.Web.Client
 		{
 			this.pnlMessage.Visible = false;
 			this.pnlNothingToPreview.Visible = true;
-			if (!Request.Browser.Browser.Equals((string) null)) 
+			if (!Request.Browser.Browser.Equals(null)) 
 			{
-				String sBrowserIdentity = Request.Browser.Browser.ToString();
+				String sBrowserIdentity = Request.Browser.Browser;
 				sBrowserIdentity = sBrowserIdentity.ToUpper(new System.Globalization.CultureInfo("en-US", false));
 				if (sBrowserIdentity != "IE") 
 				{
@@ -547,8 +545,7 @@ namespace Priveren.Web.Client
 
 
 			//Display Date - Time in Main Header
-			string datetimeFormat = lblDate.Text ;
-			this.lblHeaderDateTime.Text = datetimeFormat;
+			this.lblHeaderDateTime.Text = lblDate.Text;
 
 			this.txtMessage.ActiveTab = CuteEditor.TabType.Edit;
 			this.txtMessage.ReadOnly = true;
